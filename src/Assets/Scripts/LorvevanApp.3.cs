@@ -307,12 +307,12 @@ namespace SelvoTec
                         if (!isDragging) stackBtn.rectTransform.anchoredPosition = stackPos;
 
                         // Drag with mouse or touch
-                        RectTransformUtility.ScreenPointToLocalPointInRectangle(dealingRoot, Input.mousePosition, null, out Vector2 mp);
-                        if (Input.GetMouseButtonDown(0) && Vector2.Distance(mp, stackPos) < 80)
+                        RectTransformUtility.ScreenPointToLocalPointInRectangle(dealingRoot, UnityEngine.Input.mousePosition, null, out Vector2 mp);
+                        if (UnityEngine.Input.GetMouseButtonDown(0) && Vector2.Distance(mp, stackPos) < 80)
                             isDragging = true;
-                        if (isDragging && Input.GetMouseButton(0))
+                        if (isDragging && UnityEngine.Input.GetMouseButton(0))
                             stackBtn.rectTransform.anchoredPosition = mp;
-                        if (isDragging && Input.GetMouseButtonUp(0))
+                        if (isDragging && UnityEngine.Input.GetMouseButtonUp(0))
                         {
                             if (Vector2.Distance(mp, dropPos) < 100) dealt = true;
                             else
@@ -389,10 +389,10 @@ namespace SelvoTec
 
                     if (!pdealt) dragEl.rectTransform.anchoredPosition = pickPos;
 
-                    RectTransformUtility.ScreenPointToLocalPointInRectangle(dealingRoot, Input.mousePosition, null, out Vector2 mp);
-                    if (Input.GetMouseButtonDown(0) && Vector2.Distance(mp, pickPos) < 80) pdealt = true;
-                    if (pdealt && Input.GetMouseButton(0)) dragEl.rectTransform.anchoredPosition = mp;
-                    if (pdealt && Input.GetMouseButtonUp(0))
+                    RectTransformUtility.ScreenPointToLocalPointInRectangle(dealingRoot, UnityEngine.Input.mousePosition, null, out Vector2 mp);
+                    if (UnityEngine.Input.GetMouseButtonDown(0) && Vector2.Distance(mp, pickPos) < 80) pdealt = true;
+                    if (pdealt && UnityEngine.Input.GetMouseButton(0)) dragEl.rectTransform.anchoredPosition = mp;
+                    if (pdealt && UnityEngine.Input.GetMouseButtonUp(0))
                     {
                         if (Vector2.Distance(mp, dropPos) < 100) isDragging = true;
                         else pdealt = false;
@@ -512,10 +512,10 @@ namespace SelvoTec
                     dealingArrow.anchoredPosition = wp + new Vector2(0, 35 + Mathf.Sin(Time.unscaledTime * 4f) * 8f);
 
                     if (!dragging2) wBtn.rectTransform.anchoredPosition = wp;
-                    RectTransformUtility.ScreenPointToLocalPointInRectangle(dealingRoot, Input.mousePosition, null, out Vector2 mp);
-                    if (Input.GetMouseButtonDown(0) && Vector2.Distance(mp, wp) < 90) dragging2 = true;
-                    if (dragging2 && Input.GetMouseButton(0)) wBtn.rectTransform.anchoredPosition = mp;
-                    if (dragging2 && Input.GetMouseButtonUp(0))
+                    RectTransformUtility.ScreenPointToLocalPointInRectangle(dealingRoot, UnityEngine.Input.mousePosition, null, out Vector2 mp);
+                    if (UnityEngine.Input.GetMouseButtonDown(0) && Vector2.Distance(mp, wp) < 90) dragging2 = true;
+                    if (dragging2 && UnityEngine.Input.GetMouseButton(0)) wBtn.rectTransform.anchoredPosition = mp;
+                    if (dragging2 && UnityEngine.Input.GetMouseButtonUp(0))
                     {
                         if (Vector2.Distance(mp, dz) < 110) dealt2 = true;
                         else dragging2 = false;

@@ -188,7 +188,7 @@ namespace SelvoTec {
                     var b = Box(content, 0, 0, 145, 43, new Color(.94f,.56f,.18f));
                     b.rectTransform.name = "Reaction " + reaction.Key;
                     b.rectTransform.anchoredPosition = avatar.anchoredPosition + new Vector2(0, -76);
-                    Label(b.rectTransform, reaction.Value.text, 0, 0, 137, 38, 20, white, TextAnchor.MiddleCenter);
+                    Label(b.rectTransform, reaction.Value.label, 0, 0, 137, 38, 20, white, TextAnchor.MiddleCenter);
                     b.GetComponent<Image>().raycastTarget = false;
                 }
         }

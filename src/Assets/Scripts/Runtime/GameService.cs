@@ -30,6 +30,8 @@ namespace SelvoTec
         public event Action Changed;
         public event Action<string> Failed;
         public long ServerNow => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + (Online ? serverOffset : 0);
+        public string Token => string.IsNullOrEmpty(AccountToken) ? token : AccountToken;
+        public string BaseUrl => ServerUrl.TrimEnd('/');
 
         private Engine engine;
         private string script;
@@ -106,10 +108,11 @@ namespace SelvoTec
             PlayerPrefs.SetString("lorvevan-server", ServerUrl);
             return true;
         }
-        public void Action(JObject action)
+        public bool Action(JObject action)
         {
-            if (TutorialMode && TutorialActionAllowed != null && !TutorialActionAllowed(action)) { return; }
+            if (TutorialMode && TutorialActionAllowed != null && !TutorialActionAllowed(action)) { return false; }
             Send(new JObject { ["op"] = "action", ["action"] = action });
+            return true;
         }
         public void StartMatch() { Send(new JObject { ["op"] = "start" }); }
         public void RollOpening() { Send(new JObject { ["op"] = "roll" }); }

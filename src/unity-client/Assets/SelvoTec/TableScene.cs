@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
+using SelvoTec.Cast;
 namespace SelvoTec {
 /// <summary>3D table scene: camera, lighting, room, characters, tile placement and the automatic
 /// machine's shuffle-roll-deal cycle.  Server snapshots remain the authority.</summary>
@@ -315,6 +316,25 @@ public class TableScene : MonoBehaviour {
   var ray=Camera.ScreenPointToRay(screen);
   // The next discard flies from where the pointer meets a plane above the table.
   if(new Plane(Vector3.up,new Vector3(0,.7f,0)).Raycast(ray,out float d))throwOrigin=ray.GetPoint(d);
+ }
+ // A dropped hand tile counts as a discard where the pointer meets the table inside the walls.
+ public bool InDiscardZone(Vector2 screen){
+  var ray=Camera.ScreenPointToRay(screen);
+  if(!new Plane(Vector3.up,new Vector3(0,SurfaceY,0)).Raycast(ray,out float d))return false;
+  var p=ray.GetPoint(d);return Mathf.Abs(p.x)<2.35f&&Mathf.Abs(p.z)<2.35f;
+ }
+ // The hand tile flies to the pond's next spot; the discard that follows appears there.
+ public System.Collections.IEnumerator FlyTileToDiscard(string id){
+  var tile=HandTile(id);if(!tile)yield break;
+  var motion=tile.GetComponent<TileMotion>();if(motion)motion.ExternallyControlled=true;
+  int next=pieces.Keys.Count(k=>k.StartsWith("discard:"));
+  Vector3 from=tile.localPosition,to=DiscardPosition(next);to.y=SurfaceY+.05f;
+  Quaternion turn=tile.localRotation,flat=Quaternion.Euler(90,0,0)*Quaternion.Euler(0f,180f,0f);
+  for(float t=0;t<1;t+=Time.deltaTime/.22f){
+   if(!tile)yield break;
+   tile.localPosition=Vector3.Lerp(from,to,t)+Vector3.up*Mathf.Sin(t*Mathf.PI)*.35f;tile.localRotation=Quaternion.Slerp(turn,flat,t);
+   yield return null;}
+  if(tile){tile.localPosition=to;throwOrigin=to;}
  }
  public void Hidden(int seat,int count){for(int i=0;i<count;i++){var x=(i-(count-1)/2f)*.445f;var pos=seat==2?new Vector3(-x,.72f,3.05f):seat==1?new Vector3(3.98f,.72f,x):new Vector3(-3.98f,.72f,-x);Place($"hidden:{seat}:{i}","E",pos,Quaternion.Euler(0f, seat==2?180:seat==1?-90:90,0f),true,1f,false,0);}}
  public void Preview(){

@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using SelvoTec;
+using UnityEngine;
+using UnityPlayer;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Lorvevan.Tests
+{
+    /// <summary>One run of the game in the player, in process, with its own data folder; the server points at a closed local port.</summary>
+    public sealed class Session : IDisposable
+    {
+        public readonly Player Player;
+        public readonly string Data;
+        public readonly List<string> Log = new List<string>();
+
+        public Session(string data = null, JObject prefs = null)
+        {
+            Data = data ?? NewFolder();
+            if (prefs != null || !File.Exists(Path.Combine(Data, "PlayerPrefs.json")))
+            {
+                var values = prefs ?? new JObject();
+                values["lorvevan-server"] ??= "http://127.0.0.1:9";
+                File.WriteAllText(Path.Combine(Data, "PlayerPrefs.json"), values.ToString());
+            }
+            Host.Logged += Record;
+            Player = new Player(Data);
+            LorvevanRuleConfig.Reload();
+        }
+
+        public static string NewFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "lorvevan-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        void Record(LogType type, string message) { lock (Log) Log.Add(type + ": " + message); }
+
+        public LorvevanApp App => Player.App;
+        public GameService Game => App.GetComponent<GameService>();
+        public string Screen => Player.Screen();
+        public string Run(string command) => Player.Run(command);
+
+        /// <summary>Runs the commands in turn; a click that finds no button fails the test.</summary>
+        public void Do(params string[] commands)
+        {
+            foreach (var command in commands)
+            {
+                var answer = Run(command);
+                Assert.True(answer == "", command + ": " + answer + "\n" + Screen);
+            }
+        }
+
+        /// <summary>Runs frames until the condition holds.</summary>
+        public void Until(Func<bool> done, float seconds = 10, string what = "condition")
+        {
+            var until = Host.Elapsed + seconds;
+            while (!done())
+            {
+                Assert.True(Host.Elapsed < until, "timed out waiting for " + what + "\n" + Screen);
+                Player.Frame();
+            }
+        }
+        public void UntilScreen(string text, float seconds = 10) => Until(() => Screen.Contains(text), seconds, text);
+
+        /// <summary>The intro skipped with the key a person would press.</summary>
+        public Session AtTitle()
+        {
+            Do("key Escape");
+            Until(() => !App.IntroActive, 5, "the title menu");
+            return this;
+        }
+
+        /// <summary>"X Y" of the nth line on screen that starts so, for tap.</summary>
+        public string At(string line, int nth = 0)
+        {
+            var found = Screen.Split('\n').Where(l => l.StartsWith(line)).ElementAtOrDefault(nth);
+            Assert.True(found != null, "not on screen: " + line + "\n" + Screen);
+            var xy = found.Substring(line.Length).Split(' ').Last(t => System.Text.RegularExpressions.Regex.IsMatch(t, @"^-?\d+,-?\d+$")).Split(',');
+            return xy[0] + " " + xy[1];
+        }
+
+        /// <summary>Nothing the game ran threw.</summary>
+        public void NoErrors()
+        {
+            lock (Log) Assert.DoesNotContain(Log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+        }
+
+        public JObject SavedPrefs()
+        {
+            PlayerPrefs.Save();
+            return JObject.Parse(File.ReadAllText(Path.Combine(Data, "PlayerPrefs.json")));
+        }
+
+        public void Dispose()
+        {
+            Host.Logged -= Record;
+            Host.Reset();
+        }
+
+        /// <summary>The player as its own process, as the README starts it; answers what it printed.</summary>
+        public static string RunPlayer(string data, IDictionary<string, string> environment, int seconds, string[] args, params string[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "LorvevanPlayer.dll"));
+            start.ArgumentList.Add("--data"); start.ArgumentList.Add(data);
+            foreach (var arg in args ?? new string[0]) start.ArgumentList.Add(arg);
+            foreach (var pair in environment ?? new Dictionary<string, string>()) start.Environment[pair.Key] = pair.Value;
+            using var process = Process.Start(start);
+            var output = process.StandardOutput.ReadToEndAsync();
+            foreach (var command in commands) process.StandardInput.WriteLine(command);
+            if (commands.Length == 0) process.StandardInput.Close();
+            if (!process.WaitForExit(seconds * 1000)) { process.Kill(true); Assert.Fail("the player did not quit: " + output.Result); }
+            return output.Result;
+        }
+    }
+}
