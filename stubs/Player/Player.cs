@@ -70,7 +70,7 @@ namespace UnityPlayer
         public void Tap(Vector2 at)
         {
             Input.MoveMouse(at); Input.PressMouse(); Frame();
-            Input.ReleaseMouse(); Frame();
+            Input.ReleaseMouse(); Frame(); Frame();
         }
 
         public void Drag(Vector2 from, Vector2 to)
@@ -78,7 +78,7 @@ namespace UnityPlayer
             Input.MoveMouse(from); Input.PressMouse(); Frame();
             const int Steps = 12;
             for (int i = 1; i <= Steps; i++) { Input.MoveMouse(from + (to - from) * (i / (float)Steps)); Frame(); }
-            Input.ReleaseMouse(); Frame();
+            Input.ReleaseMouse(); Frame(); Frame();
         }
 
         static string Label(Button b) => b.GetComponentsInChildren<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t)) ?? "";
@@ -134,7 +134,8 @@ namespace UnityPlayer
                 else if (slider) text.Append("slider ").Append(slider.value.ToString("0.00", CultureInfo.InvariantCulture)).Append(" from ")
                     .Append(At(Host.ScreenCenter(slider.handleRect ? slider.handleRect : rect))).Append(" width ").Append((int)rect.rect.width).Append('\n');
                 else if (tile) text.Append("tile ").Append(tile.TileId).Append(' ').Append(at).Append('\n');
-                else if (label && label.enabled && !string.IsNullOrWhiteSpace(label.text) && !rect.GetComponentInParent<Button>() && !rect.GetComponentInParent<InputField>())
+                else if (label && label.enabled && !string.IsNullOrWhiteSpace(label.text) && !rect.GetComponentInParent<InputField>()
+                    && !(rect.GetComponentInParent<Button>() is Button owner && Label(owner) == label.text))
                     text.Append("text ").Append(Show(label.text)).Append(' ').Append(at).Append('\n');
             }
             return text.ToString();

@@ -1,10 +1,11 @@
 // Stand-in for Unity's Resources and audio: written from the game's callers. Assets load from the
 // Resources folder beside the game (as the build copies src/Assets/Resources); null when there is no file.
-// A .prefab placeholder loads as one cube renderer. Audio is not played: sources keep their state.
+// A .prefab placeholder loads as one cube renderer (sized by its m_LocalScale, if it gives one). Audio is not played: sources keep their state.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -40,8 +41,14 @@ namespace UnityEngine
                 }
                 else if (typeof(T) == typeof(GameObject))
                 {
+                    // A placeholder model: one cube, sized by the m_LocalScale its file may give.
                     var model = new GameObject(name, true);
-                    model.AddComponent<MeshRenderer>();
+                    var box = new GameObject(name, true);
+                    box.AddComponent<MeshRenderer>();
+                    box.transform.SetParent(model.transform, false);
+                    var scale = Regex.Match(File.ReadAllText(file), @"m_LocalScale:\s*\{x:\s*([-\d.]+),\s*y:\s*([-\d.]+),\s*z:\s*([-\d.]+)\}");
+                    if (scale.Success)
+                        box.transform.localScale = new Vector3(Number(scale.Groups[1].Value), Number(scale.Groups[2].Value), Number(scale.Groups[3].Value));
                     asset = model;
                 }
                 else if (typeof(T) == typeof(AudioClip)) asset = new AudioClip();
@@ -50,6 +57,7 @@ namespace UnityEngine
                 return (T)(loaded[typeof(T).Name + ":" + path] = asset);
             }
         }
+        static float Number(string text) => float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
         public static T GetBuiltinResource<T>(string path) where T : Object, new() =>
             new T { name = Path.GetFileNameWithoutExtension(path) };
         internal static void Reset() { lock (loaded) loaded.Clear(); }

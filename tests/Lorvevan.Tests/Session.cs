@@ -55,6 +55,7 @@ namespace Lorvevan.Tests
             {
                 var answer = Run(command);
                 Assert.True(answer == "", command + ": " + answer + "\n" + Screen);
+                Player.Frame();
             }
         }
 
@@ -108,6 +109,8 @@ namespace Lorvevan.Tests
         /// <summary>The player as its own process, as the README starts it; answers what it printed.</summary>
         public static string RunPlayer(string data, IDictionary<string, string> environment, int seconds, string[] args, params string[] commands)
         {
+            var prefs = Path.Combine(data, "PlayerPrefs.json");
+            if (!File.Exists(prefs)) File.WriteAllText(prefs, "{\"lorvevan-server\": \"http://127.0.0.1:9\"}");
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "LorvevanPlayer.dll"));
             start.ArgumentList.Add("--data"); start.ArgumentList.Add(data);

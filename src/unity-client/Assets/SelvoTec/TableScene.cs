@@ -321,7 +321,7 @@ public class TableScene : MonoBehaviour {
  public bool InDiscardZone(Vector2 screen){
   var ray=Camera.ScreenPointToRay(screen);
   if(!new Plane(Vector3.up,new Vector3(0,SurfaceY,0)).Raycast(ray,out float d))return false;
-  var p=ray.GetPoint(d);return Mathf.Abs(p.x)<2.35f&&Mathf.Abs(p.z)<2.35f;
+  var p=ray.GetPoint(d);return Mathf.Abs(p.x)<2.63f&&Mathf.Abs(p.z)<2.63f;
  }
  // The hand tile flies to the pond's next spot; the discard that follows appears there.
  public System.Collections.IEnumerator FlyTileToDiscard(string id){
