@@ -138,7 +138,7 @@ namespace UnityPlayer
                     && !(rect.GetComponentInParent<Button>() is Button owner && Label(owner) == label.text))
                     text.Append("text ").Append(Show(label.text)).Append(' ').Append(at).Append('\n');
             }
-            return text.ToString();
+            return text.Append('\n').ToString();
         }
 
         /// <summary>The topmost active, interactable button with this label (or this first line), tapped at its centre.</summary>

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Text;
+using System.Threading;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -106,22 +109,71 @@ namespace Lorvevan.Tests
             Host.Reset();
         }
 
-        /// <summary>The player as its own process, as the README starts it; answers what it printed.</summary>
-        public static string RunPlayer(string data, IDictionary<string, string> environment, int seconds, string[] args, params string[] commands)
+        /// <summary>The player as its own process, as the README starts it, with the server set in its PlayerPrefs.</summary>
+        public static Process StartPlayer(string data, string server, IDictionary<string, string> environment, string[] args)
         {
             var prefs = Path.Combine(data, "PlayerPrefs.json");
-            if (!File.Exists(prefs)) File.WriteAllText(prefs, "{\"lorvevan-server\": \"http://127.0.0.1:9\"}");
+            if (!File.Exists(prefs)) File.WriteAllText(prefs, new JObject { ["lorvevan-server"] = server ?? "http://127.0.0.1:9" }.ToString());
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "LorvevanPlayer.dll"));
             start.ArgumentList.Add("--data"); start.ArgumentList.Add(data);
             foreach (var arg in args ?? new string[0]) start.ArgumentList.Add(arg);
             foreach (var pair in environment ?? new Dictionary<string, string>()) start.Environment[pair.Key] = pair.Value;
-            using var process = Process.Start(start);
+            return Process.Start(start);
+        }
+
+        /// <summary>Runs the player to its end with these commands; answers what it printed.</summary>
+        public static string RunPlayer(string data, IDictionary<string, string> environment, int seconds, string[] args, params string[] commands)
+        {
+            using var process = StartPlayer(data, null, environment, args);
             var output = process.StandardOutput.ReadToEndAsync();
             foreach (var command in commands) process.StandardInput.WriteLine(command);
             if (commands.Length == 0) process.StandardInput.Close();
             if (!process.WaitForExit(seconds * 1000)) { process.Kill(true); Assert.Fail("the player did not quit: " + output.Result); }
             return output.Result;
+        }
+    }
+
+    /// <summary>A second player, as its own process, driven through its standard input.</summary>
+    public sealed class RemotePlayer : IDisposable
+    {
+        readonly Process process;
+        readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+
+        public RemotePlayer(string server)
+        {
+            process = Session.StartPlayer(Session.NewFolder(), server, null, null);
+            new Thread(() => { string line; while ((line = process.StandardOutput.ReadLine()) != null) lines.Add(line); }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Runs a command, then answers what it printed followed by the screen.</summary>
+        public string Do(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            return Screen();
+        }
+        public string Screen()
+        {
+            process.StandardInput.WriteLine("screen");
+            var text = new StringBuilder();
+            for (string line; lines.TryTake(out line, 30000) && line != "";) text.AppendLine(line);
+            return text.ToString();
+        }
+        public string Until(string text, int seconds = 20)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            for (var screen = Screen(); ; screen = Do("wait 0.3"))
+            {
+                if (screen.Contains(text)) return screen;
+                Assert.True(DateTime.UtcNow < until, "the other player never saw " + text + "\n" + screen);
+            }
+        }
+
+        public void Dispose()
+        {
+            process.StandardInput.WriteLine("quit");
+            if (!process.WaitForExit(10000)) process.Kill(true);
+            process.Dispose();
         }
     }
 }

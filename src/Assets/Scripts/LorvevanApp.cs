@@ -11,7 +11,7 @@ namespace SelvoTec
     public partial class LorvevanApp : MonoBehaviour
     {
         public bool CanDiscard(string id) => (!TutorialActive || TutorialCanDiscard(id)) && ((bool?)game.State?["match"]?["currentRound"]?["legalActions"]?["discardTileIds"]?.Any(t=>(string)t==id))==true;
-        public bool CanDrag(string id) => !dragging && !dropPending && !game.InputPending && (CanDiscard(id) || ((string)game.State?["ruleMode"]!="chicken" && ((bool?)game.State?["match"]?["currentRound"]?["ownHand"]?.Any(t=>(string)t["id"]==id))==true));
+        public bool CanDrag(string id) => !dragging && !dropPending && !game.InputPending && (CanDiscard(id) || ((string)game.State?["ruleMode"]!="chicken" && !TutorialActive && ((bool?)game.State?["match"]?["currentRound"]?["ownHand"]?.Any(t=>(string)t["id"]==id))==true));
 
         public void SelectTile(string id){Click();selected=selected==id?null:id;if(renderPending||!dragging)Render();}
         public void DiscardSelected(){if(selected==null)return;var id=selected;selected=null;PlayDiscard(null);var from=new Vector2(Screen.width/2f,Screen.height/2f);table.ThrowFrom(from);game.Action(new JObject{["type"]="discard",["tileId"]=id});}
@@ -234,6 +234,7 @@ namespace SelvoTec
                     Label(content,Lang.Get("RESULT_WINNER",wn),0,y,790,30,22,gold,TextAnchor.MiddleCenter);y-=35;
                 }
             }
+            if(lastMatch)DrawVenueInvite();
             if(game.Online&&!TutorialActive)Button(content,"NILAI PEMAIN ★",0,y,720,55,RatingPanel);
             y-=60;
             if(lastMatch)Button(content,Lang.BTN_END_MATCH,0,y,720,55,()=>game.Leave(),true);
