@@ -138,7 +138,7 @@ namespace SelvoTec
             { "BTN_PRIVATE", "BUAT MEJA PRIVAT" },
             { "BTN_PUBLIC", "BUAT MEJA PUBLIK" },
             { "INPUT_CODE", "Kode meja dari teman" },
-            { "BTN_JOIN", "GABUNG" },
+            { "BTN_JOIN", "MASUK" },
             { "ERR_ROOM_EMPTY", "Isi kode meja dari teman." },
             { "PUBLIC_ROOMS", "MEJA PUBLIK YANG TERSEDIA" },
             { "NO_PUBLIC", "Belum ada meja publik. Buat meja sendiri!" },

@@ -125,7 +125,7 @@ namespace SelvoTec {
                 }
                 string seat = (string)message["seat"]; string me = (string)game.State?["you"]; long messageId = (long)message["id"];
                 var name = Label(chatBody, (string)message["name"], -35, 155 - i * 68, 355, 23, 17, gold, TextAnchor.MiddleLeft, false);
-                name.supportRichText = false;
+                name.supportRichText = false; name.raycastTarget = true;
                 if (seat != me) {
                     var menu = name.gameObject.AddComponent<Button>(); menu.transition = Selectable.Transition.None;
                     string capturedSeat = seat; long capturedId = messageId;
@@ -165,7 +165,7 @@ namespace SelvoTec {
             noteInput.characterLimit = 300;
             var blockToggle = Label(t, "☐ Blokir juga pemain ini", 0, -80, 810, 35, 20, white, TextAnchor.MiddleCenter, false);
             bool alsoBlock = false;
-            var tog = blockToggle.gameObject.AddComponent<Button>(); tog.transition = Selectable.Transition.None;
+            blockToggle.raycastTarget = true; var tog = blockToggle.gameObject.AddComponent<Button>(); tog.transition = Selectable.Transition.None;
             tog.onClick.AddListener(() => { alsoBlock = !alsoBlock; blockToggle.text = (alsoBlock ? "☑" : "☐") + " Blokir juga pemain ini"; });
             Button(t, "KIRIM LAPORAN", 0, -150, 810, 55, () => {
                 if (selectedReason < 0) { ShowError("Pilih alasan terlebih dahulu."); return; }

@@ -320,7 +320,7 @@ namespace SelvoTec
             if (Online && State != null && !Busy)
             {
                 bool terminal = State["match"]?.Type == JTokenType.Null && State["preparation"]?.Type == JTokenType.Null;
-                bool complete = (string)State["match"]?["phase"] == "match-complete";
+                bool complete = (string)(State["match"] as JObject)?["phase"] == "match-complete";
                 if (terminal || complete) { StartCoroutine(Request(new JObject { ["op"] = "leave", ["code"] = code })); return; }
             }
             ClearLocal();
