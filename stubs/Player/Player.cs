@@ -141,13 +141,12 @@ namespace UnityPlayer
             return text.Append('\n').ToString();
         }
 
-        /// <summary>The topmost active, interactable button with this label (or this first line), tapped at its centre.</summary>
+        /// <summary>The first active, interactable button with this label (or this first line) that nothing covers, tapped at its centre.</summary>
         public string Click(string name)
         {
             var buttons = VisibleElements().Select(r => r.GetComponent<Button>())
                 .Where(b => b && b.enabled && b.interactable && (Label(b) == name || Label(b)?.Split('\n')[0] == name)).ToList();
             if (buttons.Count == 0) return "no button " + Show(name) + "\n";
-            buttons.Reverse();
             var target = buttons.FirstOrDefault(b => ExecuteEvents.GetEventHandler<IPointerClickHandler>(Host.Raycast(Host.ScreenCenter((RectTransform)b.transform))) == b.gameObject);
             if (!target) return "button " + Show(name) + " is covered\n";
             Tap(Host.ScreenCenter((RectTransform)target.transform));

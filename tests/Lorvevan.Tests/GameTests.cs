@@ -11,7 +11,7 @@ namespace Lorvevan.Tests
     public class GameTests
     {
         /// <summary>A table in the engine's own snapshot format: p0 (you) is East; the bots wait two minutes.</summary>
-        static string Table(int hand, string active, string[] mine, string claim = null, string mode = "house", bool drawn = true)
+        internal static string Table(int hand, string active, string[] mine, string claim = null, string mode = "house", bool drawn = true)
         {
             long later = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 120000;
             var round = new JObject
@@ -28,7 +28,7 @@ namespace Lorvevan.Tests
                 ["config"] = new JObject { ["ruleMode"] = mode, ["minFan"] = 3 }, ["round"] = round,
             }.ToString();
         }
-        static readonly string[] Winning = { "1m:0", "2m:0", "3m:0", "4m:0", "5m:0", "6m:0", "7m:0", "8m:0", "9m:0", "C:0", "C:1", "C:2", "E:0", "E:1" };
+        internal static readonly string[] Winning = { "1m:0", "2m:0", "3m:0", "4m:0", "5m:0", "6m:0", "7m:0", "8m:0", "9m:0", "C:0", "C:1", "C:2", "E:0", "E:1" };
         // YUNG, just before you, discards 5m: HU, KONG, PONG and CHOW are all yours to take.
         static readonly string[] WaitsOnFiveMan = { "1m:0", "2m:0", "3m:0", "4m:0", "5m:0", "5m:1", "5m:2", "6m:0", "9m:0", "9m:1", "9m:2", "C:0", "C:1" };
 

@@ -26,12 +26,10 @@ namespace Lorvevan.Tests
         public Session(string data = null, JObject prefs = null)
         {
             Data = data ?? NewFolder();
-            if (prefs != null || !File.Exists(Path.Combine(Data, "PlayerPrefs.json")))
-            {
-                var values = prefs ?? new JObject();
-                values["lorvevan-server"] ??= "http://127.0.0.1:9";
-                File.WriteAllText(Path.Combine(Data, "PlayerPrefs.json"), values.ToString());
-            }
+            var file = Path.Combine(Data, "PlayerPrefs.json");
+            var values = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject { ["lorvevan-server"] = "http://127.0.0.1:9" };
+            values.Merge(prefs ?? new JObject());
+            File.WriteAllText(file, values.ToString());
             Host.Logged += Record;
             Player = new Player(Data);
             LorvevanRuleConfig.Reload();
@@ -83,10 +81,11 @@ namespace Lorvevan.Tests
         }
 
         /// <summary>"X Y" of the nth line on screen that starts so, for tap.</summary>
-        public string At(string line, int nth = 0)
+        public string At(string line, int nth = 0) => Find(Screen, line, nth);
+        public static string Find(string screen, string line, int nth = 0)
         {
-            var found = Screen.Split('\n').Where(l => l.StartsWith(line)).ElementAtOrDefault(nth);
-            Assert.True(found != null, "not on screen: " + line + "\n" + Screen);
+            var found = screen.Split('\n').Where(l => l.StartsWith(line)).ElementAtOrDefault(nth);
+            Assert.True(found != null, "not on screen: " + line + "\n" + screen);
             var xy = found.Substring(line.Length).Split(' ').Last(t => System.Text.RegularExpressions.Regex.IsMatch(t, @"^-?\d+,-?\d+$")).Split(',');
             return xy[0] + " " + xy[1];
         }
