@@ -127,7 +127,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) { lock (values) values[key] = value; }
         public static void SetInt(string key, int value) { lock (values) values[key] = value; }
         public static void SetFloat(string key, float value) { lock (values) values[key] = (double)value; }
-        public static bool HasKey(string key) => values[key] != null;
         public static void DeleteKey(string key) { lock (values) values.Remove(key); }
         public static void Save() { lock (values) System.IO.File.WriteAllText(File, values.ToString()); }
     }

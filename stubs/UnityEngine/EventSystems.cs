@@ -129,13 +129,16 @@ namespace UnityEngine.EventSystems
                 Visit(canvas.transform, canvas.sortingOrder, new List<RectTransform>(), screen, hits, ref order);
             return hits.OrderByDescending(h => h.sorting).ThenByDescending(h => h.order).Select(h => h.graphic).ToList();
         }
+        /// <summary>Whether a mask on this object clips its children.</summary>
+        internal static bool Clips(Transform t) =>
+            t.GetComponent<Mask>() is Mask m && m.enabled || t.GetComponent<RectMask2D>() is RectMask2D r && r.enabled;
         static void Visit(Transform t, int sorting, List<RectTransform> masks, Vector2 screen, List<(int, int, Graphic)> hits, ref int order)
         {
             if (!t.gameObject.activeSelf) return;
             if (t.GetComponents<CanvasGroup>().Any(g => g.enabled && !g.blocksRaycasts)) return;
             var canvas = t.GetComponent<Canvas>();
             if (canvas && canvas.enabled && canvas.overrideSorting) sorting = canvas.sortingOrder;
-            if (t is RectTransform rect && (t.GetComponent<Mask>() is Mask m && m.enabled || t.GetComponent<RectMask2D>() is RectMask2D r && r.enabled))
+            if (t is RectTransform rect && Clips(t))
                 masks = new List<RectTransform>(masks) { rect };
             foreach (var g in t.GetComponents<Graphic>())
                 if (g.enabled && g.raycastTarget && g.rectTransform.Contains(screen) && masks.All(k => k.Contains(screen)))

@@ -27,7 +27,6 @@ namespace UnityEngine
         /// <summary>Every Debug message, as (kind, text); the player prints them.</summary>
         public static event Action<LogType, string> Logged;
         public static bool QuitRequested { get; internal set; }
-        public static int Frames => Time.frameCount;
         /// <summary>Real seconds since the player started.</summary>
         public static double Elapsed => clock.Elapsed.TotalSeconds;
 
@@ -224,7 +223,7 @@ namespace UnityEngine
             for (var t = rect.parent; t != null; t = t.parent)
             {
                 if (t.GetComponents<CanvasGroup>().Any(g => g.enabled && g.alpha <= 0)) return false;
-                if (t is RectTransform r && (t.GetComponent<UI.Mask>() is UI.Mask m && m.enabled || t.GetComponent<UI.RectMask2D>() is UI.RectMask2D k && k.enabled) && !r.Contains(center)) return false;
+                if (t is RectTransform r && EventSystem.Clips(t) && !r.Contains(center)) return false;
             }
             return true;
         }

@@ -38,7 +38,6 @@ namespace UnityEngine
 
         /// <summary>Destroys at the end of the frame, as Unity does.</summary>
         public static void Destroy(Object obj) { if (obj) Host.pendingDestroy.Add(obj); }
-        public static void DestroyImmediate(Object obj) { if (obj) Host.DestroyNow(obj); }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
@@ -46,7 +45,6 @@ namespace UnityEngine
             if (original is Component c) return Host.Clone(c.gameObject, parent).GetComponent(c.GetType()) as T;
             throw new ArgumentException("Only GameObjects and components can be instantiated: " + original);
         }
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object
         {
@@ -187,7 +185,6 @@ namespace UnityEngine
         internal bool awoken, started;
         public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() { foreach (var c in Host.coroutines) if (c.owner == this) c.done = true; }
     }
 
     public class Transform : Component, IEnumerable
@@ -201,8 +198,6 @@ namespace UnityEngine
         public virtual Vector3 localScale { get => storedScale; set => storedScale = value; }
         public Quaternion localRotation { get => storedRotation; set => storedRotation = value; }
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public Quaternion rotation
@@ -216,9 +211,6 @@ namespace UnityEngine
             set => localPosition = parent == null ? value : parent.InverseTransformPoint(value);
         }
         public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
-        public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
         public Vector3 InverseTransformPoint(Vector3 point)
@@ -242,7 +234,6 @@ namespace UnityEngine
             localScale = new Vector3(ps.x == 0 ? 0 : scale.x / ps.x, ps.y == 0 ? 0 : scale.y / ps.y, ps.z == 0 ? 0 : scale.z / ps.z);
         }
         public void SetAsLastSibling() { if (parent == null) return; parent.children.Remove(this); parent.children.Add(this); }
-        public void SetAsFirstSibling() { if (parent == null) return; parent.children.Remove(this); parent.children.Insert(0, this); }
 
         public Transform Find(string path)
         {

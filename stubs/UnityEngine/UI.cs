@@ -16,15 +16,12 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var call in listeners.ToArray()) call(); }
     }
     public class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg) { foreach (var call in listeners.ToArray()) call(arg); }
     }
 }
@@ -45,7 +42,6 @@ namespace UnityEngine.UI
     {
         readonly List<(Vector3 position, Color color, Vector2 uv)> vertices = new List<(Vector3, Color, Vector2)>();
         readonly List<int> indices = new List<int>();
-        public int currentVertCount => vertices.Count;
         public void Clear() { vertices.Clear(); indices.Clear(); }
         public void AddVert(Vector3 position, Color color, Vector2 uv0) => vertices.Add((position, color, uv0));
         public void AddTriangle(int a, int b, int c) => indices.AddRange(new[] { a, b, c });
