@@ -24,6 +24,8 @@ namespace LorvevanServer
         public readonly HashSet<string> Kicked = new HashSet<string>();
         public readonly List<(long id, string to, string from, JObject body)> Events = new List<(long, string, string, JObject)>();
         public long NextEvent = 1;
+        public int Changes; // changes of what the table shows beside its engine's view (stats, portraits), added to the engine's version
+        public string Extras; // what it showed last
         public int Version => (int?)Last?["version"] ?? 0;
         public bool Lobby => Last?["match"]?.Type is null or JTokenType.Null && Last?["preparation"]?.Type is null or JTokenType.Null;
         public bool Complete => (string)(Last?["match"] as JObject)?["phase"] == "match-complete";
@@ -160,6 +162,7 @@ namespace LorvevanServer
             var v = JObject.Parse(room.Js.Invoke("lorvevanRpc", q.ToString(Formatting.None)).AsString());
             room.Touched = DateTime.UtcNow;
             if (v["error"] != null) return v;
+            v["version"] = (int)v["version"] + room.Changes;
             room.Last = v;
             if ((bool?)v["isOwner"] == true) room.Owner = (string)room.Seat((string)v["you"])?["name"] ?? room.Owner;
             // A hand that has just ended counts for everyone at the table, and a win for its winner.
@@ -181,11 +184,19 @@ namespace LorvevanServer
             return v;
         }
 
-        // A seat's view as answered: with serverTime and every seated player's stats.
+        // A seat's view as answered: with serverTime, every seated player's stats, and each signed-in player's portrait and gender.
         JObject View(Room room, JObject v)
         {
             if (v["error"] != null) return Stamp(v);
             v["playerStats"] = PlayerStats(room);
+            lock (gate)
+                foreach (var s in ((JArray)v["seats"]).OfType<JObject>())
+                    if (room.Who.TryGetValue((string)s["id"], out var who) && who.StartsWith("user:") && accounts.TryGetValue(who.Substring(5), out var account))
+                    { s["avatar"] = account.Avatar; s["gender"] = account.Gender; }
+            // The game redraws when the version changes: a new rating, kudos or portrait is a new version.
+            string extras = v["playerStats"].ToString(Formatting.None) + string.Join("|", v["seats"].Select(s => s["avatar"] + "," + s["gender"]));
+            if (room.Extras != null && room.Extras != extras) { room.Changes++; v["version"] = (int)v["version"] + 1; }
+            room.Extras = extras;
             return Stamp(v);
         }
 

@@ -20,6 +20,7 @@ namespace Lorvevan.Tests
                 ["players"] = new JObject { ["p0"] = new JObject { ["hand"] = new JArray(mine) } },
             };
             if (claim != null) round["claimWindow"] = new JObject { ["kind"] = "discard", ["tileId"] = claim, ["from"] = active };
+            if (mode == "joker") round["indicator"] = "W"; // the joker is N, which no hand here holds
             var seats = new JArray(new[] { ("p0", "Anda", "E"), ("p1", "PAN", "S"), ("p2", "WEN", "W"), ("p3", "YUNG", "N") }
                 .Select(s => new JObject { ["id"] = s.Item1, ["name"] = s.Item2, ["bot"] = s.Item1 != "p0", ["wind"] = s.Item3 }));
             return new JObject
@@ -45,19 +46,21 @@ namespace Lorvevan.Tests
         [Fact]
         public void FromTheMenuTheMachineRollsDealsAndYouDiscard()
         {
-            using var s = new Session().AtTitle();
+            using var s = new Session(null, new JObject { ["lorvevan-min-fan"] = 5 }).AtTitle();
             s.Do("click " + Lang.BTN_START, "click " + Lang.Get("MODE_HOUSE_BTN"));
             s.UntilScreen("\"MULAI MESIN\"");
             Assert.Contains("TIMUR · TUNG", s.Screen);
+            Assert.Contains("0/5 · TOTAL 0", s.Screen);
             s.Do("click MULAI MESIN");
             s.UntilScreen("DADU PERTAMA", 6);
+            foreach (var label in new[] { "DINDING · 144 TILE", "KEPALA", "BUNTUT" }) Assert.Contains(label, s.Screen);
             s.Until(() => Round(s)?["legalActions"]["discardTileIds"].Any() == true || (bool?)Round(s)?["legalActions"]["canPassClaim"] == true, 40, "your turn");
             if ((bool)Round(s)["legalActions"]["canPassClaim"]) s.Do("click " + Lang.ACTION_PASS);
             s.Until(() => Round(s)["legalActions"]["discardTileIds"].Any(), 40, "your discard");
             s.Player.Wait(.5f);
             var tile = (string)Round(s)["legalActions"]["discardTileIds"][0];
             var at = s.At("tile " + tile).Split(' ');
-            s.Do($"drag {at[0]} {at[1]} {at[0]} {int.Parse(at[1]) + 150}");
+            s.Do($"drag {at[0]} {at[1]} 960 500"); // onto the table's middle, where the discards lie
             s.Until(() => Round(s)["discardPile"].Any(t => (string)t["id"] == tile), 20, "the discard");
             Assert.DoesNotContain(Round(s)["ownHand"], t => (string)t["id"] == tile);
             s.NoErrors();
@@ -124,12 +127,14 @@ namespace Lorvevan.Tests
         [Fact]
         public void GuideAndPointsTabShowTheEnginesAdviceHintAndProgress()
         {
-            using var s = Restored(Table(1, "p0", Winning));
+            using var s = Restored(Table(1, "p0", Winning, mode: "joker"));
             s.Do("click " + Lang.BTN_GUIDE);
             s.UntilScreen("POIN BABAK: ");
             Assert.Contains("poin dasar", s.Screen);
             Assert.Contains("Naga terbuka: 0", s.Screen);
-            s.Do("click X", "click " + Lang.Get("POINTS_ROUND"));
+            s.Do("click X");
+            Assert.Matches("text \"\\d+ / 3\"", s.Screen);
+            s.Do("click " + Lang.Get("POINTS_ROUND"));
             Assert.Contains("Half Flush", s.Screen);
             Assert.Contains("TOTAL", s.Screen);
         }
@@ -150,12 +155,13 @@ namespace Lorvevan.Tests
         public void MatchOptionsDuringAGameApplyFromTheNextHand()
         {
             using var s = Restored(Table(1, "p0", Winning));
-            s.Do("click PENGATURAN", "click " + Lang.BTN_MODE, "click CHICKEN", "click LANJUT");
+            s.Do("click PENGATURAN", "click " + Lang.BTN_MODE, "click CHICKEN", "click " + Lang.TEMPO_HARD, "wait 3", "click LANJUT");
             s.Until(() => !s.Game.Busy && !s.Game.InputPending);
             s.Do("click HU");
             s.UntilScreen(Lang.BTN_NEXT);
             s.Do("click " + Lang.BTN_NEXT);
             s.Until(() => (string)s.Game.State["ruleMode"] == "chicken", 10, "chicken rules");
+            Assert.Equal("expert", (string)s.Game.State["difficulty"]);
         }
 
         [Fact]

@@ -25,6 +25,12 @@ namespace Lorvevan.Tests
             s.Until(() => Profile(s).SignedIn, 15, "the sign-in");
         }
         static string Code(Session s) => (string)s.Game.State["code"];
+        /// <summary>Sends a chat line, and again, as a person would, while the game is still busy with its last poll.</summary>
+        static void Say(Session s, string text)
+        {
+            s.Do("tap " + s.At("input \"\""), "type " + text, "click KIRIM");
+            while (s.Screen.Contains("input \"" + text)) s.Do("wait 0.3", "click KIRIM");
+        }
 
         [Fact]
         public void SignInSetsTheNicknameOnceChoosesAnAvatarIsKeptAndLogsOut()
@@ -73,6 +79,8 @@ namespace Lorvevan.Tests
             {
                 s.Do("click " + Lang.BTN_ONLINE, "click " + Lang.Get("MODE_HOUSE_BTN"));
                 Assert.Contains("input \"" + code + "\"", s.Screen);
+                s.Until(() => s.Game.PublicRooms != null, 10, "the public rooms");
+                Assert.Single(s.Screen.Split('\n'), line => line.Contains(Lang.NO_PUBLIC)); // a private room is not listed
                 s.Do("click " + Lang.BTN_JOIN);
                 s.UntilScreen(Lang.LOBBY_TITLE);
                 s.Do("click " + Lang.BTN_BACK, "click " + Lang.BTN_LEAVE);
@@ -92,7 +100,7 @@ namespace Lorvevan.Tests
             var code = Code(a);
 
             b.Do("key Escape"); b.Do("click " + Lang.BTN_ONLINE); b.Do("click " + Lang.Get("MODE_HOUSE_BTN"));
-            b.Until("MENUNGGU");
+            Assert.DoesNotContain(Lang.NO_PUBLIC, b.Until("MENUNGGU"));
             b.Do("click GABUNG");
             b.Do("click LANJUT DENGAN GOOGLE");
             b.Until(Lang.LOBBY_WAIT, 30);
@@ -105,14 +113,18 @@ namespace Lorvevan.Tests
             b.Do("click " + Lang.BTN_JOIN);
             b.Until(Lang.LOBBY_WAIT);
             a.Until(() => a.Game.State["seats"].Count(x => (bool)x["occupied"]) == 2, 10, "the player's return");
+            b.Do("click PENGATURAN"); b.Do("click PROFIL PEMAIN"); b.Do("click WEN"); b.Do("wait 1"); b.Do("click X");
+            a.Until(() => a.Game.State["seats"].Any(x => (string)x["id"] != (string)a.Game.State["you"] && (string)x["avatar"] == "WEN"), 10, "the other player's portrait");
             a.Do("click " + Lang.BTN_START_MATCH);
             a.UntilScreen("\"MULAI MESIN\"");
             b.Until(Lang.Get("PREP_WAITING"));
+            b.Do("click " + Lang.BTN_CHAT); b.Do("click WOW!"); b.Do("click " + Lang.BTN_CHAT);
+            a.UntilScreen("text \"WOW!\""); // over the other player's seat
             a.Do("click MULAI MESIN");
 
             // Both play: each discards the first tile on its turn and passes every claim, until the hand ends.
             var until = DateTime.UtcNow.AddSeconds(240);
-            while (!((string)a.Game.State["match"]?["phase"] is string phase && phase != "playing"))
+            while ((string)a.Game.State["match"]?["phase"] != "between-hands")
             {
                 Assert.True(DateTime.UtcNow < until, "the hand never ended\n" + a.Screen);
                 var legal = a.Game.State["match"]?["currentRound"]?["legalActions"];
@@ -132,8 +144,7 @@ namespace Lorvevan.Tests
             a.Do("click NILAI PEMAIN ★", "click ☆", "click Sportif", "click SELESAI");
             var them = (string)a.Game.State["seats"].First(x => !(bool)x["bot"] && (string)x["id"] != (string)a.Game.State["you"])["id"];
             a.Until(() => (int?)a.Game.State["playerStats"]?[them]?["ratingCount"] == 1, 10, "the rating");
-            a.Do("click " + Lang.BTN_NEXT);
-            a.UntilScreen("1.0★ (1)");
+            a.UntilScreen("1.0★ (1)"); // on the result, before the next hand
         }
 
         [Fact]
@@ -150,7 +161,7 @@ namespace Lorvevan.Tests
             b.Until(Lang.LOBBY_WAIT, 30);
 
             a.Do("click " + Lang.BTN_CHAT);
-            a.Do("tap " + a.At("input \"\""), "type Halo semua", "click KIRIM");
+            Say(a, "Halo semua");
             b.Do("click " + Lang.BTN_CHAT);
             b.Until("Halo semua");
             b.Do("click HEBAT!");
@@ -161,6 +172,12 @@ namespace Lorvevan.Tests
             b.Until("masih di sini");
             a.Player.Wait(3);
             Assert.DoesNotContain("masih di sini", a.Screen);
+            a.Do("click " + name, "click BUKA BLOKIR");
+            b.Do("tap " + Session.Find(b.Screen(), "input \"\"")); b.Do("type sudah dibuka"); b.Do("click KIRIM");
+            a.UntilScreen("sudah dibuka");
+            a.Do("click " + name);
+            Assert.Contains("button \"BLOKIR\"", a.Screen);
+            a.Do("click BATAL");
             a.Do("click DIAM");
             Assert.DoesNotContain("text \"HEBAT!\"", a.Screen);
         }

@@ -8,9 +8,10 @@ namespace Lorvevan.Tests
     /// <summary>The two tutorials of the title menu's LATIHAN MAIN entry, played through the player as a person would.</summary>
     public class TutorialTests
     {
-        static Session Guided()
+        static Session Guided(params string[] first)
         {
             var s = new Session().AtTitle();
+            s.Do(first);
             s.Do("click LATIHAN MAIN", "click LATIHAN MAIN");
             return s;
         }
@@ -57,7 +58,7 @@ namespace Lorvevan.Tests
         [Fact]
         public void GuidedTutorialTeachesSixteenRulesAndSevenLessonsThenStartsAPracticeGame()
         {
-            using var s = Guided();
+            using var s = Guided("click PENGATURAN", "click " + SelvoTec.Lang.BTN_MODE, "click CHICKEN", "click LANJUT");
             const string Rules = "guide guide guide guide guide guide";
             foreach (var step in $"{Rules} drag guide PONG guide drag guide guide CHOW drag {Rules} flower HU".Split(' '))
                 if (step == "guide") Guide(s); else Lesson(s, step);
@@ -66,6 +67,7 @@ namespace Lorvevan.Tests
             Assert.Equal("between-hands", (string)s.Game.State["match"]["phase"]);
             s.Do("click COBA BERSAMA AI");
             s.Until(() => s.Game.State?["preparation"] is JObject, 10, "a practice game");
+            Assert.Equal("chicken", (string)s.Game.State["ruleMode"]); // the mode chosen before the tutorial
             Assert.False(s.App.TutorialActive || s.Game.TutorialMode);
             s.NoErrors();
         }

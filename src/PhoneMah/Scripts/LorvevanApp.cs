@@ -68,11 +68,11 @@ namespace SelvoTec {
                 if (id <= socialCursor) continue;
                 socialCursor = id;
                 if ((string)entry["type"] == "social-state")
-                    foreach (var seat in entry["blocked"]?["players"] as JArray ?? new JArray()) blockedSeats.Add(seat.ToString());
+                { blockedSeats.Clear(); foreach (var seat in entry["blocked"]?["players"] as JArray ?? new JArray()) blockedSeats.Add(seat.ToString()); }
                 else if ((string)entry["type"] == "chat") {
                     chatMessages.Add((JObject)entry);
                     while (chatMessages.Count > 30) chatMessages.RemoveAt(0);
-                    if ((string)entry["kind"] == "reaction") reactions[(string)entry["seat"]] = ((string)entry["body"], Time.unscaledTime + 4);
+                    if ((string)entry["kind"] == "reaction") reactions[(string)entry["seat"]] = (ReactionNames.ElementAtOrDefault(Array.IndexOf(ReactionIds, (string)entry["body"])) ?? (string)entry["body"], Time.unscaledTime + 4);
                 }
             }
             var error = (string)task.Result.Data?["error"]; if (!string.IsNullOrEmpty(error)) Toast(error);

@@ -291,7 +291,7 @@ namespace SelvoTec
         {
             JObject s = game.State;
             string id = (string)s["you"];
-            string mode = (string)s["ruleMode"];
+            string mode = (string)s["ruleMode"] == "joker" ? "house" : (string)s["ruleMode"];
             JToken p = s["pointProgress"]?[id];
             JToken[] flowers = s["match"]["currentRound"]["ownFlowers"].ToArray();
             int minFan = (int?)(s["match"] as JObject)?["currentRound"]?["lorvevanMinFan"] ?? 3;

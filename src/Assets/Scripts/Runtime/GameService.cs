@@ -285,9 +285,9 @@ namespace SelvoTec
             forceRestoreNotify = false;
             State = root; code = (string)root["code"];
             string sharedRuleMode = (string)root["ruleMode"];
-            if (!string.IsNullOrEmpty(sharedRuleMode)) { RuleMode = sharedRuleMode; }
+            if (Online && !string.IsNullOrEmpty(sharedRuleMode)) { RuleMode = sharedRuleMode; }
             string sharedDifficulty = (string)root["difficulty"];
-            if (!string.IsNullOrEmpty(sharedDifficulty)) { Difficulty = sharedDifficulty; }
+            if (Online && !string.IsNullOrEmpty(sharedDifficulty)) { Difficulty = sharedDifficulty; }
             JokerFace = (string)root["joker"]; IndicatorFace = (string)root["indicator"];
             Disqualified = root["disqualified"]?.Select(v => v.ToString()).ToArray() ?? new string[0];
             if (Online)

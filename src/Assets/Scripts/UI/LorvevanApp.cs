@@ -177,6 +177,7 @@ namespace SelvoTec
             // Public rooms stay in a fixed four-row window so the create/join
             // controls above do not move whenever the server list changes.
             JArray rooms=game.PublicRooms;
+            var drawn=p.Find("Public rooms");if(drawn)Destroy(drawn.gameObject);p=Rect("Public rooms",p,0,0,960,720);
             if(rooms==null||rooms.Count==0){Label(p,Lang.NO_PUBLIC,0,-15,790,40,20,muted,TextAnchor.MiddleCenter,false);return;}
             int shown=0;
             foreach(JToken r in rooms)
