@@ -49,6 +49,13 @@ namespace Lorvevan.Tests
             using var s = new Session(null, new JObject { ["lorvevan-min-fan"] = 5 }).AtTitle();
             s.Do("click " + Lang.BTN_START, "click " + Lang.Get("MODE_HOUSE_BTN"));
             s.UntilScreen("\"MULAI MESIN\"");
+            // back to the menu while the engine works on a tick: the table stays closed
+            s.Until(() => s.Game.Busy, 5, "a tick");
+            Session.Buttons(Lang.BTN_BACK)[0].onClick.Invoke();
+            s.Do("wait 2");
+            Assert.Null(s.Game.State);
+            s.Do("click " + Lang.BTN_START, "click " + Lang.Get("MODE_HOUSE_BTN"));
+            s.UntilScreen("\"MULAI MESIN\"");
             Assert.Contains("TIMUR · TUNG", s.Screen);
             Assert.Contains("0/5 · TOTAL 0", s.Screen);
             s.Do("click MULAI MESIN");

@@ -47,9 +47,14 @@ namespace Lorvevan.Tests
                 s.Do("click WEN");
                 s.Until(() => Profile(s).Avatar == "WEN" && !Profile(s).Busy, 10, "the avatar");
                 // Signed in, an empty room code is refused with its message.
-                s.Do("click X", "click " + Lang.BTN_ONLINE, "click " + Lang.Get("MODE_HOUSE_BTN"), "click " + Lang.BTN_JOIN);
+                s.Do("wait 1", "click X", "click " + Lang.BTN_ONLINE, "click " + Lang.Get("MODE_HOUSE_BTN"), "click " + Lang.BTN_JOIN); // once the panel has redrawn
                 Assert.Contains(UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Text>(UnityEngine.FindObjectsSortMode.None), t => t.text == Lang.ERR_ROOM_EMPTY);
                 Assert.Null(s.Game.State);
+            }
+            using (var s = new Session(data, new JObject { ["lorvevan-server"] = "http://127.0.0.1:9" }).AtTitle())
+            {
+                s.Player.Wait(2); // the server can't be reached: the saved session stays
+                Assert.True(Profile(s).SignedIn);
             }
             using (var s = Start(data))
             {
@@ -141,10 +146,14 @@ namespace Lorvevan.Tests
             a.UntilScreen("NILAI PEMAIN ★");
             b.Until(Lang.RESULT_WAIT);
 
-            a.Do("click NILAI PEMAIN ★", "click ☆", "click Sportif", "click SELESAI");
+            a.Do("click NILAI PEMAIN ★");
+            var taps = Session.Buttons("☆", "Sportif"); // the first star, the second, a kudos: each tapped while the last is still sent
+            foreach (var tap in new[] { taps[0], taps[1], taps.Last() }) tap.onClick.Invoke();
+            a.Do("click SELESAI");
             var them = (string)a.Game.State["seats"].First(x => !(bool)x["bot"] && (string)x["id"] != (string)a.Game.State["you"])["id"];
             a.Until(() => (int?)a.Game.State["playerStats"]?[them]?["ratingCount"] == 1, 10, "the rating");
-            a.UntilScreen("1.0★ (1)"); // on the result, before the next hand
+            a.UntilScreen("2.0★ (1)"); // on the result, before the next hand
+            a.Until(() => (int?)a.Game.State["playerStats"][them]["kudos"]?["sportif"] == 1, 10, "the kudos");
         }
 
         [Fact]

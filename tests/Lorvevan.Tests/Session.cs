@@ -90,6 +90,10 @@ namespace Lorvevan.Tests
             return xy[0] + " " + xy[1];
         }
 
+        /// <summary>The buttons on screen with these labels, to tap in one frame, as a quick hand does while the game still waits on an answer.</summary>
+        public static UnityEngine.UI.Button[] Buttons(params string[] labels) =>
+            UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Button>(FindObjectsSortMode.None).Where(b => labels.Contains(b.GetComponentInChildren<UnityEngine.UI.Text>()?.text)).ToArray();
+
         /// <summary>Nothing the game ran threw.</summary>
         public void NoErrors()
         {

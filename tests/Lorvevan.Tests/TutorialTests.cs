@@ -109,6 +109,9 @@ namespace Lorvevan.Tests
                 Tap(s, Stack);
                 s.Until(() => !s.Screen.Contains($"Sentuh tumpuk ke-{c} "), 5, "stack " + c + " counted");
             }
+            s.UntilScreen("BUNTUT ditentukan.");
+            s.Player.Frame(); // the wall: all but the moved stack, the head's 65 and the buntut's 6 round TUNG's left corner
+            Assert.Equal(142, Object.FindObjectsByType<SelvoTec.TileMotion>(FindObjectsSortMode.None).Count(t => t.name.StartsWith("wall:")));
             // three rounds of four tiles from the head to each seat, then the five single picks
             string[] zones = { "TUNG / ANDA", "NAN / KANAN", "SHI / SEBERANG", "PEI / KIRI" };
             for (int i = 0; i < 12; i++) Deal(s, "text \"4 tile\"", zones[i % 4]);

@@ -29,7 +29,7 @@ public class AutoUpdater : MonoBehaviour {
         try {
             var v = JObject.Parse(r.downloadHandler.text);
             version = (string)v["version"];
-            if (string.Compare(version, Application.version, StringComparison.Ordinal) > 0)
+            if (new Version(version) > new Version(Application.version))
                 url = Application.platform == RuntimePlatform.Android ? (string)v["android"] : (string)v["windows"];
         } catch { }
         r.Dispose();

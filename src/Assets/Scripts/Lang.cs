@@ -236,8 +236,8 @@ namespace SelvoTec
             { "CAMERA", "CAMERA" },
             { "CAM_UP", "RAISE" },
             { "CAM_DOWN", "LOWER" },
-            { "CAM_TILT_UP", "TILT" },
-            { "CAM_TILT_DOWN", "TILT" },
+            { "CAM_TILT_UP", "TILT UP" },
+            { "CAM_TILT_DOWN", "TILT DOWN" },
             { "CAM_RESET", "RESET" },
             // Audio
             { "AUDIO_TITLE", "MUSIC & SOUND" },

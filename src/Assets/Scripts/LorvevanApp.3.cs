@@ -536,7 +536,7 @@ namespace SelvoTec
                 {
                     buntutConsumedWallSlots.Add(currentBuntutStack * 2);
                     buntutConsumedWallSlots.Add(currentBuntutStack * 2 + 1);
-                    currentBuntutStack = (dealingBreakStack + 1 + buntutTaken / 2) % 72;
+                    currentBuntutStack = BuntutStack(1 + buntutTaken / 2);
                 }
                 RebuildFlowerScene(openedFlowers);
                 dealingFeedback.color = new Color(0.4f, 1f, 0.5f);

@@ -62,6 +62,7 @@ namespace SelvoTec {
             var task = System.Threading.Tasks.Task.Run(() => Support.Request(q));
             while (!task.IsCompleted) yield return null;
             socialBusy = false;
+            if ((string)q["code"] != socialRoom) yield break; // an answer for a room already left
             if (!task.Result.Ok) { if (socialNotice) socialNotice.text = "Obrolan tidak tersedia sementara."; yield break; }
             foreach (var entry in task.Result.Data?["events"] as JArray ?? new JArray()) {
                 var id = (long?)entry["id"] ?? 0;

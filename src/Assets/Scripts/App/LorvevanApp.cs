@@ -230,22 +230,21 @@ namespace SelvoTec
 
         void SubmitRating(string seatId, int stars)
         {
-            if (ratingBusy) return;
             JObject body = new JObject { ["op"] = "rate-player", ["code"] = (string)game.State["code"], ["target"] = seatId, ["stars"] = stars };
             StartCoroutine(RatingRequest(body));
         }
 
         void SubmitKudos(string seatId, string kudosType)
         {
-            if (ratingBusy) return;
             JObject body = new JObject { ["op"] = "give-kudos", ["code"] = (string)game.State["code"], ["target"] = seatId, ["kudosType"] = kudosType };
             StartCoroutine(RatingRequest(body));
         }
 
         IEnumerator RatingRequest(JObject body)
         {
+            while (ratingBusy) yield return null; // one request at a time, in the order tapped
             ratingBusy = true;
-            UnityWebRequest request = new UnityWebRequest(game.BaseUrl + "/net.php", "POST");
+            using UnityWebRequest request = new UnityWebRequest(game.BaseUrl + "/net.php", "POST");
             request.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(body.ToString()));
             request.downloadHandler = new DownloadHandlerBuffer();
             if (profile != null && profile.SignedIn && !string.IsNullOrEmpty(profile.LoginCode))

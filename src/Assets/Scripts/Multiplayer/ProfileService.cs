@@ -141,6 +141,7 @@ public class ProfileService : MonoBehaviour {
         Busy = false;
         LoginCode = "";
         IosPlatform.CloseLogin();
+        FocusGameWindow();
         Failed?.Invoke("Waktu login habis. Tekan Masuk dengan LORVEVAN lagi.");
     }
     public void OnAuthPanelUnavailable(string unused) {
@@ -148,7 +149,8 @@ public class ProfileService : MonoBehaviour {
         Failed?.Invoke("Panel login tidak dapat dibuka. Tutup panel lain lalu coba masuk kembali.");
     }
     void OpenLoginPanel(string url) {
-        OpenLoginPopup(url);
+        if (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor) OpenLoginPopup(url);
+        else Application.OpenURL(url);
     }
     void OpenLoginPopup(string url) {
         gameWindow = GetForegroundWindow();
@@ -178,6 +180,7 @@ public class ProfileService : MonoBehaviour {
         }
         if (loginProcess != null) {
             try { if (!loginProcess.HasExited) loginProcess.Kill(); } catch { }
+            loginProcess.Dispose();
             loginProcess = null;
         }
     }
@@ -241,7 +244,10 @@ public class ProfileService : MonoBehaviour {
             if (new FileInfo(path).Length > 15728640) throw new Exception("Foto maksimal 15 MB.");
             var bytes = File.ReadAllBytes(path);
             var source = new Texture2D(2, 2);
-            if (!source.LoadImage(bytes)) throw new Exception("Gunakan foto JPG atau PNG.");
+            if (!source.LoadImage(bytes)) {
+                Destroy(source);
+                throw new Exception("Gunakan foto JPG atau PNG.");
+            }
             if (source.width > 8192 || source.height > 8192) {
                 Destroy(source);
                 throw new Exception("Resolusi foto terlalu besar.");
@@ -280,6 +286,7 @@ public class ProfileService : MonoBehaviour {
             req.SetRequestHeader("X-Lorvevan-Session", Token);
             req.timeout = 10;
             yield return req.SendWebRequest();
+            if (req.responseCode == 0 || req.responseCode >= 500) yield break; // server unreachable or failing: the session stays
             // Semua nilai profil hanya dianggap benar setelah disahkan server lewat sesi token.
             if (req.responseCode == 200) {
                 try {

@@ -21,10 +21,10 @@ namespace SelvoTec
         /// <summary>Sends one request and waits for its answer; call it off the main thread.</summary>
         public static Result Request(JObject query)
         {
-            if (!game) { game = UnityEngine.Object.FindAnyObjectByType<GameService>(); }
-            if (!game) { return new Result(); }
             try
             {
+                if (!game) { game = UnityEngine.Object.FindAnyObjectByType<GameService>(); }
+                if (!game) { return new Result(); }
                 var request = new HttpRequestMessage(HttpMethod.Post, game.BaseUrl + "/net.php")
                 {
                     Content = new StringContent(query.ToString(Newtonsoft.Json.Formatting.None), Encoding.UTF8, "application/json"),

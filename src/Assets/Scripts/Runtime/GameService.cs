@@ -202,22 +202,25 @@ namespace SelvoTec
         {
             if (Busy) { return; }
             Busy = true;
+            int gen = generation;
             try
             {
                 if (qaDelay > 0) { int delay = qaDelay; qaDelay = 0; await Task.Delay(delay); }
                 string raw = q.ToString(Formatting.None), output = await Task.Run(() =>
                 {
-                    if (engine == null)
+                    var current = engine;
+                    if (current == null)
                     {
-                        engine = new Engine(c => c.TimeoutInterval(TimeSpan.FromSeconds(20)));
-                        engine.Execute(script);
+                        current = engine = new Engine(c => c.TimeoutInterval(TimeSpan.FromSeconds(20)));
+                        current.Execute(script);
                     }
-                    return engine.Invoke("lorvevanRpc", raw).AsString();
+                    return current.Invoke("lorvevanRpc", raw).AsString();
                 });
-                Accept(output);
+                // A table cleared while the engine worked stays cleared.
+                if (gen == generation) { Accept(output); }
             }
             catch (Exception e) { Failed?.Invoke("Mesin permainan: " + e.Message); }
-            finally { Busy = false; nextPoll = Time.unscaledTime + 0.7f; }
+            finally { if (gen == generation) { Busy = false; } nextPoll = Time.unscaledTime + 0.7f; }
         }
         private IEnumerator Request(JObject q)
         {
@@ -240,13 +243,13 @@ namespace SelvoTec
                     yield return request.SendWebRequest();
                     // The stale-state dialog may close this service while a poll is
                     // in flight. Never let an old response repopulate the cleared menu.
-                    if (gen != generation) { Busy = false; yield break; }
+                    if (gen != generation) { yield break; }
                     bool transient = request.responseCode == 0 || request.responseCode >= 500;
                     if (transient && attempt == 0)
                     {
                         ConnectionMessage = "MENYAMBUNG";
                         yield return new WaitForSecondsRealtime(0.7f);
-                        if (gen != generation) { Busy = false; yield break; } // never retry against a closed session
+                        if (gen != generation) { yield break; } // never retry against a closed session
                         continue;
                     }
                     try

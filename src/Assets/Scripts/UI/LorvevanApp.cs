@@ -397,12 +397,19 @@ namespace SelvoTec
             // Include the 7 live Buntut stacks.
             for(int j=0;j<7;j++)
             {
-                int s=(dealingBreakStack+j)%72;
+                int s=BuntutStack(j);
                 if(s==buntutMoveStack)continue;
                 if(buntutConsumedWallSlots==null || !buntutConsumedWallSlots.Contains(s*2))remaining.Add(s*2);
                 if(buntutConsumedWallSlots==null || !buntutConsumedWallSlots.Contains(s*2+1))remaining.Add(s*2+1);
             }
             return remaining.ToArray();
+        }
+
+        // The stack j places behind the break in draw order: up TUNG's wall to stack 17, then round the corner to 35, 34, ...
+        int BuntutStack(int j)
+        {
+            int s=dealingBreakStack+j;
+            return s<=17?s:53-s;
         }
 
         void PlaceBuntutTiles()

@@ -145,7 +145,7 @@ public class TableScene : MonoBehaviour {
  }
  // Drives the machine sequence: lid lift, slot covers, tile collection, wall rise, deal and dice.
  void LateUpdate(){
-  if((camHeight!=0||camTilt!=0)&&Camera)ApplyCamera();
+  if((camHeight!=0||camTilt!=0)&&Camera&&cinematicStart<=0)ApplyCamera();
   if(!machineLid)return;
   float t=MachineSeconds;bool rolling=MachinePhase=="rolling";
   machineLid.localPosition=Vector3.up*(rolling?.7f*Smooth(t/.35f)*(1-Smooth((t-1.2f)/.55f)):0);
@@ -472,8 +472,8 @@ public class TableScene : MonoBehaviour {
    var anim=t.GetComponent<CharacterAnim>();if(anim)anim.ResetBase();
   }
  }
- // Place a prop: uniform scale to the requested height, then stand it on the floor
- // using its measured rather than stored bounds.
+ // Place a prop: uniform scale to the requested height, then stand its base at the
+ // requested position (the floor, for all but the lanterns) using its measured rather than stored bounds.
  Transform PlaceProp(GameObject prefab,Vector3 pos,Quaternion rot,float height,string texName=null)
  {
   var go=Instantiate(prefab,transform);var finals=go.GetComponentsInChildren<Renderer>();
@@ -482,8 +482,8 @@ public class TableScene : MonoBehaviour {
   float s=height/Mathf.Max(bounds.size.y,.01f);
   go.transform.localScale=Vector3.one*s;
   // recompute extents after scaling so ground contact stays flush
-  bounds=new Bounds();foreach(var r in finals)bounds.Encapsulate(r.bounds);
-  pos.y=-1.12f-bounds.min.y;
+  bounds=finals[0].bounds;foreach(var r in finals)bounds.Encapsulate(r.bounds);
+  pos.y-=bounds.min.y;
   if(texName!=null){var mTex=Resources.Load<Texture2D>("Textures/"+texName+"_basecolor");
     if(mTex){var tMat=new Material(Shader.Find("Standard"));tMat.mainTexture=mTex;tMat.SetFloat("_Metallic",0);tMat.SetFloat("_Glossiness",.4f);
      foreach(var r in finals)r.sharedMaterial=tMat;}}
