@@ -68,8 +68,9 @@ namespace Lorvevan.Tests
             var tile = (string)Round(s)["legalActions"]["discardTileIds"][0];
             var at = s.At("tile " + tile).Split(' ');
             s.Do($"drag {at[0]} {at[1]} 960 500"); // onto the table's middle, where the discards lie
-            s.Until(() => Round(s)["discardPile"].Any(t => (string)t["id"] == tile), 20, "the discard");
-            Assert.DoesNotContain(Round(s)["ownHand"], t => (string)t["id"] == tile);
+            s.Until(() => !Round(s)["ownHand"].Any(t => (string)t["id"] == tile), 20, "the discard");
+            // it lies with the discards, or in the meld of a bot that claimed it
+            Assert.Contains(tile, Round(s)["discardPile"].Concat(((JObject)Round(s)["melds"]).Properties().SelectMany(p => p.Value.SelectMany(m => m["tiles"]))).Select(t => (string)t["id"]));
             s.NoErrors();
         }
 
