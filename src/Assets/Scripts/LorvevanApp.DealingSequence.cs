@@ -256,7 +256,6 @@ namespace SelvoTec
             dealingFeedback.text = "";
 
             // ═══ PHASE 5: Interactive dealing — 4 per wind, 3 rounds each (0-indexed TUNG NAN SHI PEI) ═══
-            string[] seatLabels4 = { "ANDA", "KANAN", "SEBERANG", "KIRI" };
             Vector3[] dropWorld = {
                 new Vector3(0, table.SurfaceY + 0.3f, -3.13f),
                 new Vector3(3.65f, table.SurfaceY + 0.3f, 0),
@@ -270,7 +269,7 @@ namespace SelvoTec
                 {
                     int rel = dealingOrder[seat]; // WIND->position mapping (dynamic)
                     HideAll(); ShowWinds(true); RefreshCounts();
-                    dealingInstruction.text = $"Putaran {round + 1}/3 — Geser 4 tile dari KEPALA ke area {windNames[seat]} ({seatLabels4[rel]}).";
+                    dealingInstruction.text = $"Putaran {round + 1}/3 — Geser 4 tile dari KEPALA ke area {windNames[seat]} ({seatLabels[rel]}).";
 
                     int wallIdx = dealingWallOrder[dealingHead];
                     Vector3 stackWorld = table.WallPosition(wallIdx * 2, 0) + Vector3.up * 0.3f;
@@ -282,7 +281,7 @@ namespace SelvoTec
                     {
                         bool isTarget = (z == rel);
                         var zone = Box(dealingRoot, 0, 0, 140, 50, isTarget ? new Color(0.06f, 0.35f, 0.28f, 0.85f) : new Color(0.1f, 0.1f, 0.1f, 0.4f));
-                        Label(zone.transform, windNames[z] + "\n" + seatLabels4[z], 0, 0, 130, 44, isTarget ? 20 : 14, isTarget ? gold : muted, TextAnchor.MiddleCenter, true);
+                        Label(zone.transform, windNames[z] + "\n" + seatLabels[z], 0, 0, 130, 44, isTarget ? 20 : 14, isTarget ? gold : muted, TextAnchor.MiddleCenter, true);
                         zone.raycastTarget = false;
                         zones[z] = zone;
                         zoneRects[z] = zone.rectTransform;
@@ -319,7 +318,7 @@ namespace SelvoTec
                             {
                                 bool nearAny = false;
                                 for (int z = 0; z < 4; z++) if (z != rel && Vector2.Distance(mp, ProjWorld(dropWorld[z])) < 100) nearAny = true;
-                                if (nearAny) { dealingFeedback.color = new Color(1, 0.4f, 0.3f); dealingFeedback.text = "Bukan! Geser ke area " + windNames[seat] + " (" + seatLabels4[rel] + ")."; }
+                                if (nearAny) { dealingFeedback.color = new Color(1, 0.4f, 0.3f); dealingFeedback.text = "Bukan! Geser ke area " + windNames[seat] + " (" + seatLabels[rel] + ")."; }
                                 isDragging = false;
                             }
                         }
@@ -343,13 +342,13 @@ namespace SelvoTec
             }
 
             // ═══ PHASE 6: Extra picks from the head stacks ═══
-            int pe = dealingWallOrder[dealingHead], pf = dealingWallOrder[dealingHead + 1], pg = dealingWallOrder[dealingHead + 2];
+            int firstStack = dealingWallOrder[dealingHead], secondStack = dealingWallOrder[dealingHead + 1], thirdStack = dealingWallOrder[dealingHead + 2];
             int[] pickSlots = {
-                pe * 2 + 1,    // LONCAT 1: top of the first (head) stack -> TUNG
-                pg * 2 + 1,    // LONCAT 2: top of the third stack (skip second) -> TUNG
-                pe * 2,        // NAN: bottom of the head stack
-                pf * 2 + 1,    // SHI: top of the second stack
-                pf * 2,        // PEI: bottom of the second stack
+                firstStack * 2 + 1,     // LONCAT 1: top of the first (head) stack -> TUNG
+                thirdStack * 2 + 1,     // LONCAT 2: top of the third stack (skip second) -> TUNG
+                firstStack * 2,         // NAN: bottom of the head stack
+                secondStack * 2 + 1,    // SHI: top of the second stack
+                secondStack * 2,        // PEI: bottom of the second stack
             };
             // Target seats; seat 0 is TUNG, the dealer.
             int[] pickTargets = { 0, 0, 1, 2, 3 };
@@ -371,7 +370,7 @@ namespace SelvoTec
                 dealingInstruction.text = pickLabels[pn];
 
                 var targetZone = Box(dealingRoot, 0, 0, 140, 50, new Color(0.06f, 0.35f, 0.28f, 0.85f));
-                Label(targetZone.transform, windNames[pRel] + "\n" + seatLabels4[pRel], 0, 0, 130, 44, 20, gold, TextAnchor.MiddleCenter, true);
+                Label(targetZone.transform, windNames[pRel] + "\n" + seatLabels[pRel], 0, 0, 130, 44, 20, gold, TextAnchor.MiddleCenter, true);
                 targetZone.raycastTarget = false;
 
                 var dragEl = Box(dealingRoot, 0, 0, 55, 35, new Color(0.97f, 0.95f, 0.88f, 0.9f));
@@ -379,23 +378,23 @@ namespace SelvoTec
                 dragEl.raycastTarget = true;
                 dealingArrow.gameObject.SetActive(true);
 
-                bool isDragging = false, pdealt = false;
-                while (DealingActive && !isDragging)
+                bool pickDealt = false, pickDragging = false;
+                while (DealingActive && !pickDealt)
                 {
                     Vector2 pickPos = ProjWorld(pickWorld);
                     Vector2 dropPos = ProjWorld(playerDrop);
                     targetZone.rectTransform.anchoredPosition = dropPos;
                     dealingArrow.anchoredPosition = pickPos + new Vector2(0, 40 + Mathf.Sin(Time.unscaledTime * 4f) * 8f);
 
-                    if (!pdealt) dragEl.rectTransform.anchoredPosition = pickPos;
+                    if (!pickDragging) dragEl.rectTransform.anchoredPosition = pickPos;
 
                     RectTransformUtility.ScreenPointToLocalPointInRectangle(dealingRoot, UnityEngine.Input.mousePosition, null, out Vector2 mp);
-                    if (UnityEngine.Input.GetMouseButtonDown(0) && Vector2.Distance(mp, pickPos) < 80) pdealt = true;
-                    if (pdealt && UnityEngine.Input.GetMouseButton(0)) dragEl.rectTransform.anchoredPosition = mp;
-                    if (pdealt && UnityEngine.Input.GetMouseButtonUp(0))
+                    if (UnityEngine.Input.GetMouseButtonDown(0) && Vector2.Distance(mp, pickPos) < 80) pickDragging = true;
+                    if (pickDragging && UnityEngine.Input.GetMouseButton(0)) dragEl.rectTransform.anchoredPosition = mp;
+                    if (pickDragging && UnityEngine.Input.GetMouseButtonUp(0))
                     {
-                        if (Vector2.Distance(mp, dropPos) < 100) isDragging = true;
-                        else pdealt = false;
+                        if (Vector2.Distance(mp, dropPos) < 100) pickDealt = true;
+                        else pickDragging = false;
                     }
                     yield return null;
                 }
@@ -451,9 +450,9 @@ namespace SelvoTec
 
             for (int rel = 0; rel < 4; rel++)
             {
-                int seat = dealingTileFaces[rel].FindIndex(t => flowerSet.Contains(t));
-                if (seat < 0) continue;
-                string flower = dealingTileFaces[rel][seat];
+                int flowerIndex = dealingTileFaces[rel].FindIndex(t => flowerSet.Contains(t));
+                if (flowerIndex < 0) continue;
+                string flower = dealingTileFaces[rel][flowerIndex];
 
                 // Step 1: open the flower (remove from hand, lay on table).
                 HideAll(); ShowWinds(true); RefreshCounts();
@@ -461,7 +460,7 @@ namespace SelvoTec
                 dealingFeedback.color = new Color(1f, 0.83f, 0.35f);
                 dealingFeedback.text = "Bunga harus DIBUKA (diletakkan terbuka di meja).";
                 int handCount = dealingCount[rel];
-                float fpx = (seat - (handCount - 1) / 2f) * 0.36f;
+                float fpx = (flowerIndex - (handCount - 1) / 2f) * 0.36f;
                 Vector3 fWorld = table.SeatPosition(rel, fpx) + Vector3.up * 0.4f;
 
                 var dragEl = Box(dealingRoot, 0, 0, 80, 45, new Color(0.94f, 0.56f, 0.18f, 0.9f));
@@ -483,7 +482,7 @@ namespace SelvoTec
                 Destroy(dragEl.gameObject);
                 dealingArrow.gameObject.SetActive(false);
                 Click();
-                dealingTileFaces[rel].RemoveAt(seat);
+                dealingTileFaces[rel].RemoveAt(flowerIndex);
                 dealingCount[rel]--;
                 openedFlowers.Add((rel, flower));
                 RebuildFlowerScene(openedFlowers);
@@ -499,7 +498,7 @@ namespace SelvoTec
                 Label(wBtn.transform, "?", 0, 0, 50, 28, 16, new Color(0.06f, 0.1f, 0.09f), TextAnchor.MiddleCenter, true);
                 wBtn.raycastTarget = true;
                 var dropZone = Box(dealingRoot, 0, 0, 140, 50, new Color(0.06f, 0.35f, 0.28f, 0.85f));
-                Label(dropZone.transform, windNames[rel] + "\n" + seatLabels4[rel], 0, 0, 130, 44, 18, gold, TextAnchor.MiddleCenter, true);
+                Label(dropZone.transform, windNames[rel] + "\n" + seatLabels[rel], 0, 0, 130, 44, 18, gold, TextAnchor.MiddleCenter, true);
                 dropZone.raycastTarget = false;
                 dealingArrow.gameObject.SetActive(true);
 

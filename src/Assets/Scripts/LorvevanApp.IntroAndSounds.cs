@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using RectTransform = UnityEngine.RectTransform;
 
 namespace SelvoTec
 {
@@ -44,36 +43,34 @@ namespace SelvoTec
                     if (windTilePos != null)
                     {
                         var screen = ProjWorld(windTilePos[seat] + Vector3.up * 0.6f);
-                        dealingWindHud[seat].transform.GetComponent<RectTransform>().anchoredPosition = screen;
+                        dealingWindHud[seat].rectTransform.anchoredPosition = screen;
                     }
                     else
                     {
-                        var box = dealingWindHud[seat].transform.GetComponent<RectTransform>();
-                        Vector2 direction = position;
-                        box.anchoredPosition = direction + new Vector2(0f, seat == 0 ? -42 : seat == 2 ? 42 : 0f)
+                        var box = dealingWindHud[seat].rectTransform;
+                        box.anchoredPosition = position + new Vector2(0f, seat == 0 ? -42 : seat == 2 ? 42 : 0f)
                             + new Vector2(seat == 1 ? 25 : seat == 3 ? -25 : 0f, 0f);
                     }
                 }
                 if (dealingCountTexts[seat] && dealingCountTexts[seat].gameObject.activeSelf)
                 {
-                    var box = dealingCountTexts[seat].transform.GetComponent<RectTransform>();
-                    Vector2 direction = position;
-                    box.anchoredPosition = direction + new Vector2(0f, seat == 0 ? 32 : seat == 2 ? -32 : seat == 3 ? 32 : -32);
+                    var box = dealingCountTexts[seat].rectTransform;
+                    box.anchoredPosition = position + new Vector2(0f, seat == 0 ? 32 : seat == 2 ? -32 : seat == 3 ? 32 : -32);
                 }
             }
             if (dealingDiceRect && dealingDiceBtn.gameObject.activeSelf)
                 dealingDiceRect.anchoredPosition = ProjWorld(new Vector3(0f, table.SurfaceY + 0.6f, 0f));
             if (dealingWallRect && dealingWallBtn.gameObject.activeSelf && dealingWallOrder != null && dealingHead < dealingWallOrder.Count)
             {
-                int seat = dealingWallOrder[dealingHead];
-                dealingWallRect.anchoredPosition = ProjWorld(table.WallPosition(seat * 2, 0) + Vector3.up * 0.3f);
+                int stack = dealingWallOrder[dealingHead];
+                dealingWallRect.anchoredPosition = ProjWorld(table.WallPosition(stack * 2, 0) + Vector3.up * 0.3f);
             }
             if (dealingArrow && dealingArrow.gameObject.activeSelf && dealingWallOrder != null && dealingHead < dealingWallOrder.Count)
             {
                 if (dealingRemovedSlots == null || dealingRemovedSlots.Count == 0)
                 {
-                    int nextSeat = dealingWallOrder[dealingHead];
-                    Vector2 position = ProjWorld(table.WallPosition(nextSeat * 2, 0) + Vector3.up * 0.5f);
+                    int nextStack = dealingWallOrder[dealingHead];
+                    Vector2 position = ProjWorld(table.WallPosition(nextStack * 2, 0) + Vector3.up * 0.5f);
                     dealingArrow.anchoredPosition = position + new Vector2(0f, 25f + Mathf.Sin(Time.unscaledTime * 4f) * 8f);
                 }
             }
@@ -110,10 +107,10 @@ namespace SelvoTec
             }
             foreach (var meld in ((JObject)current["melds"]).Properties())
             {
-                var old2 = prior["melds"][meld.Name] as JArray; var now = meld.Value as JArray;
-                if (old2 != null && now != null)
-                for (int i = old2.Count; i < now.Count; i++) {
-                    string kind = (string)now[i]["kind"];
+                var before = prior["melds"][meld.Name] as JArray; var after = meld.Value as JArray;
+                if (before != null && after != null)
+                for (int i = before.Count; i < after.Count; i++) {
+                    string kind = (string)after[i]["kind"];
                     Effect("TileClack"); AnnounceAction(kind);
                     int rel = (Array.IndexOf(order, meld.Name) - my + 4) % 4;
                     table.CharacterReactBySeat(rel, kind);
@@ -215,10 +212,10 @@ namespace SelvoTec
                     float gx = -melded / 2;
                     foreach (var meld in melds)
                     {
-                        var tiles2 = meld["tiles"] as JArray; int count = tiles2?.Count ?? 4;
+                        var tiles = meld["tiles"] as JArray; int count = tiles?.Count ?? 4;
                         string kind = (string)meld["kind"];
-                        Label(panel, kind == "pung" ? "PONG" : kind == "chow" ? "CHOW" : tiles2 == null ? "KONG TERTUTUP" : "KONG", gx + (count * 46 - 4) / 2, h / 2 - 14, count * 46, 23, 13, gold, TextAnchor.MiddleCenter, true);
-                        for (int i = 0; i < count; i++) PublicFace(panel, tiles2 != null ? (string)tiles2[i]["face"] : "E", gx + i * 46 + 21, h / 2 - 53, 42, 58, tiles2 == null, "PublicFace:" + player + ":" + gx + ":" + i);
+                        Label(panel, kind == "pung" ? "PONG" : kind == "chow" ? "CHOW" : tiles == null ? "KONG TERTUTUP" : "KONG", gx + (count * 46 - 4) / 2, h / 2 - 14, count * 46, 23, 13, gold, TextAnchor.MiddleCenter, true);
+                        for (int i = 0; i < count; i++) PublicFace(panel, tiles != null ? (string)tiles[i]["face"] : "E", gx + i * 46 + 21, h / 2 - 53, 42, 58, tiles == null, "PublicFace:" + player + ":" + gx + ":" + i);
                         gx += count * 46 + 20;
                     }
                     if (melds.Length == 0) Label(panel, "Belum ada kombinasi terbuka", 0, 31, w - 30, 36, 16, muted, TextAnchor.MiddleCenter, false);
@@ -234,11 +231,11 @@ namespace SelvoTec
                     if (melds.Length == 0) Label(panel, "Belum ada kombinasi terbuka", 0, h / 2 - 48, 260, 56, 16, muted, TextAnchor.MiddleCenter, false);
                     for (int r = 0; r < melds.Length; r++)
                     {
-                        var meld = melds[r]; var tiles2 = meld["tiles"] as JArray; int count = tiles2?.Count ?? 4;
+                        var meld = melds[r]; var tiles = meld["tiles"] as JArray; int count = tiles?.Count ?? 4;
                         float tileHeight = Mathf.Min(76, each - 8), tileWidth = tileHeight / 1.43f, rowY = h / 2 - 10 - each * (r + .5f);
                         string kind = (string)meld["kind"];
-                        Label(panel, kind == "pung" ? "PONG" : kind == "chow" ? "CHOW" : tiles2 == null ? "KONG\nTUTUP" : "KONG", -103, rowY, 55, 42, 13, gold, TextAnchor.MiddleCenter, true);
-                        for (int i = 0; i < count; i++) PublicFace(panel, tiles2 != null ? (string)tiles2[i]["face"] : "E", -57 + i * (tileWidth + 3), rowY, tileWidth, tileHeight, tiles2 == null, "PublicFace:" + player + ":" + r + ":" + i);
+                        Label(panel, kind == "pung" ? "PONG" : kind == "chow" ? "CHOW" : tiles == null ? "KONG\nTUTUP" : "KONG", -103, rowY, 55, 42, 13, gold, TextAnchor.MiddleCenter, true);
+                        for (int i = 0; i < count; i++) PublicFace(panel, tiles != null ? (string)tiles[i]["face"] : "E", -57 + i * (tileWidth + 3), rowY, tileWidth, tileHeight, tiles == null, "PublicFace:" + player + ":" + r + ":" + i);
                     }
                     Label(panel, "BUNGA", 0, -h / 2 + flowerPlate - 11, 260, 22, 13, gold, TextAnchor.MiddleCenter, true);
                     if (flowers.Length == 0) Label(panel, "—", 0, -h / 2 + 10, 260, 22, 16, muted, TextAnchor.MiddleCenter, false);

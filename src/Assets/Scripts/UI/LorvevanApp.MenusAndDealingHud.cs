@@ -251,7 +251,7 @@ namespace SelvoTec
         void BuildDealingHUD()
         {
             if (dealingRoot) Destroy(dealingRoot.gameObject);
-            dealingRoot = (RectTransform)Rect("Dealing tutorial", canvasRoot, 0, 0, 1920f, 1080f);
+            dealingRoot = Rect("Dealing tutorial", canvasRoot, 0, 0, 1920f, 1080f);
 
             Image topBanner = Box(dealingRoot, 0, 490, 1500, 60, new Color(0.025f, 0.1f, 0.095f, 0.93f));
             topBanner.raycastTarget = false;
@@ -372,14 +372,14 @@ namespace SelvoTec
 
         void InitDealingWall()
         {
-            int[] o = new int[72]; int i=0;
-            for (int n=54;n<=71;n++) o[i++]=n;
-            for (int n=53;n>=36;n--) o[i++]=n;
-            for (int n=18;n<=35;n++) o[i++]=n;
-            for (int n=17;n>=0;n--) o[i++]=n;
-            int bp = Array.IndexOf(o,dealingBreakStack);
+            int[] order = new int[72]; int i=0;
+            for (int n=54;n<=71;n++) order[i++]=n;
+            for (int n=53;n>=36;n--) order[i++]=n;
+            for (int n=18;n<=35;n++) order[i++]=n;
+            for (int n=17;n>=0;n--) order[i++]=n;
+            int breakIndex = Array.IndexOf(order,dealingBreakStack);
             dealingWallOrder = new List<int>();
-            for (int k=1;k<=65;k++) dealingWallOrder.Add(o[(bp+k)%72]);
+            for (int k=1;k<=65;k++) dealingWallOrder.Add(order[(breakIndex+k)%72]);
             dealingHead=0;
             dealingCount=new int[4];
             dealingRemovedSlots=new HashSet<int>();
