@@ -129,8 +129,7 @@ namespace SelvoTec {
                 name.supportRichText = false; name.raycastTarget = true;
                 if (seat != me) {
                     var menu = name.gameObject.AddComponent<Button>(); menu.transition = Selectable.Transition.None;
-                    string capturedSeat = seat; long capturedId = messageId;
-                    menu.onClick.AddListener(() => OpenPlayerMenu(capturedSeat, capturedId));
+                    menu.onClick.AddListener(() => OpenPlayerMenu(seat, messageId));
                 }
                 Label(chatBody, body, 0, 125 - i * 68, 430, 43, 19, white, TextAnchor.MiddleLeft, false).supportRichText = false;
                 if (seat != me)
@@ -190,7 +189,7 @@ namespace SelvoTec {
                     b.rectTransform.name = "Reaction " + reaction.Key;
                     b.rectTransform.anchoredPosition = avatar.anchoredPosition + new Vector2(0, -76);
                     Label(b.rectTransform, reaction.Value.label, 0, 0, 137, 38, 20, white, TextAnchor.MiddleCenter);
-                    b.GetComponent<Image>().raycastTarget = false;
+                    b.raycastTarget = false;
                 }
         }
 
@@ -207,9 +206,9 @@ namespace SelvoTec {
                 else ConfirmLeave(); });
             var order = prep["order"].Select(v => v.ToString()).ToArray();
             int me = Array.IndexOf(order, (string)state["you"]);
-            var preparationState = new JObject();
-            foreach (var id in order) preparationState[id] = 0;
-            DrawRoundPlayers(state, new JObject {["scores"] = preparationState}, null, order, me);
+            var zeroScores = new JObject();
+            foreach (var id in order) zeroScores[id] = 0;
+            DrawRoundPlayers(state, new JObject {["scores"] = zeroScores}, null, order, me);
 
             if (!atWall) {
                 Label(content, Lang.Get("PREP_WIND_DONE"), 0, -304, 1050, 42, 24, gold, TextAnchor.MiddleCenter);
@@ -241,7 +240,7 @@ namespace SelvoTec {
         }
 
         void DrawAdvice() {
-            var layout = game.State?["advice"]; if (layout == null) return;
+            var advice = game.State?["advice"]; if (advice == null) return;
             if (guidePanel && guideAdvice) BuildGuide(true);
         }
 

@@ -96,12 +96,12 @@ public partial class LorvevanApp : MonoBehaviour
     void DrawRoundPlayers(JObject s, JToken m, JToken r, string[] order, int own)
     {
         windFont = windFont ?? Resources.Load<Font>("Brand/NotoSansCJKsc-Regular");
-        for (int r2 = 0; r2 < 4; r2++)
+        for (int rel = 0; rel < 4; rel++)
         {
-            string id = order[(own + r2) % 4];
+            string id = order[(own + rel) % 4];
             JToken seat = s["seats"].First(v => (string)v["id"] == id);
-            float x = r2 == 0 ? -837f : r2 == 1 ? 855f : r2 == 2 ? 560f : -855f;
-            float y = r2 == 0 ? -315f : r2 == 2 ? 363f : 125f;
+            float x = rel == 0 ? -837f : rel == 1 ? 855f : rel == 2 ? 560f : -855f;
+            float y = rel == 0 ? -315f : rel == 2 ? 363f : 125f;
             RectTransform box = Rect("Seat avatar " + id, content, x, y, 170, 245);
             Image frame = Box(box, 0, 0, 108, 108, gold);
             frame.sprite = CircleSprite();
@@ -124,11 +124,11 @@ public partial class LorvevanApp : MonoBehaviour
             int need = (int?)s["match"]?["currentRound"]?["lorvevanMinFan"] ?? 3;
             string mode = (string)s["ruleMode"];
             bool isHouse = mode == "house" || mode == "joker";
-            bool own2 = id == (string)s["you"];
-            int points = own2 ? CurrentHandPoints() : (int?)s["pointProgress"]?[id]?["points"] ?? 0;
+            bool isOwn = id == (string)s["you"];
+            int points = isOwn ? CurrentHandPoints() : (int?)s["pointProgress"]?[id]?["points"] ?? 0;
             string statusText = isHouse ? points + "/" + need + " · TOTAL " + m["scores"][id] : "TOTAL " + m["scores"][id];
             HudText(box, statusText, 0, -135, 195, 32, 20);
-            if (isHouse && own2)
+            if (isHouse && isOwn)
             {
                 JToken progress = s["pointProgress"]?[id];
                 HudText(box, "Naga: " + ((int?)progress?["dragonPoints"] ?? 0) + "  Bunga: " + ((int?)progress?["seatFlowerPoints"] ?? 0), 0, -160, 195, 22, 14).color = muted;
@@ -141,9 +141,9 @@ public partial class LorvevanApp : MonoBehaviour
 
     void DrawPhysicalHandInput(JToken round)
     {
-        foreach (JToken st in round["ownHand"])
+        foreach (JToken tile in round["ownHand"])
         {
-            string id = (string)st["id"], face = (string)st["face"];
+            string id = (string)tile["id"], face = (string)tile["face"];
             Transform physicalTile = table.HandTile(id);
             if (physicalTile)
             {
@@ -184,8 +184,8 @@ public partial class LorvevanApp : MonoBehaviour
         Label(panel, Lang.LANG_LABEL, 0, 268, 810, 30, 18, gold, TextAnchor.MiddleCenter, false);
         Button(panel, "INDONESIA", -270, 222, 250f, 48, () => { Lang.Set("id"); Render(); GameSettings(); }, Lang.Current == "id");
         Button(panel, "ENGLISH", 0f, 222, 250f, 48, () => { Lang.Set("en"); Render(); GameSettings(); }, Lang.Current == "en");
-        Button b3 = Button(panel, "中文", 270, 222, 250f, 48, () => { Lang.Set("zh"); Render(); GameSettings(); }, Lang.Current == "zh");
-        if (cjkFont) { Text cj = b3.GetComponentInChildren<Text>(); if (cj) cj.font = cjkFont; }
+        Button chinese = Button(panel, "中文", 270, 222, 250f, 48, () => { Lang.Set("zh"); Render(); GameSettings(); }, Lang.Current == "zh");
+        if (cjkFont) { Text label = chinese.GetComponentInChildren<Text>(); if (label) label.font = cjkFont; }
         Button(panel, Lang.Get("BTN_PROFILE"), -205, 152, 390, 50, ProfilePanel);
         Button(panel, Lang.BTN_AUDIO, 205, 152, 390, 50, AudioSettings);
         if (!Application.isMobilePlatform && Application.platform != RuntimePlatform.WebGLPlayer) Button(panel, Lang.BTN_DISPLAY, -205, 85, 390, 50, DisplaySettings.Toggle);

@@ -34,15 +34,15 @@ public partial class LorvevanApp:MonoBehaviour{
     var faces=new List<string>();var data=action.Item2;if(data["option"]!=null){faces.AddRange(((JArray)data["option"]["handTileIds"]).Select(v=>v.ToString().Split(':')[0]));var src=(string)cur["claimWindow"]?["tileId"];if(src!=null)faces.Add(src.Split(':')[0]);}
     else if(data["tileIds"]!=null)faces.AddRange(((JArray)data["tileIds"]).Select(v=>v.ToString().Split(':')[0]));else if(data["tileId"]!=null)faces.Add(((string)data["tileId"]).Split(':')[0]);
     for(int card=0;card<faces.Count;card++)FaceCard(b.transform,faces[card],(card-(faces.Count-1)/2f)*46,-17,42,64);}}
- int Sort(string f){if(f.Length==2&&char.IsDigit(f[0]))return (f[1]=='m'?0:f[1]=='p'?10:20)+f[0]-'0';return 40+"ESWNCFP".IndexOf(f);}
+ int SortKey(string f){if(f.Length==2&&char.IsDigit(f[0]))return (f[1]=='m'?0:f[1]=='p'?10:20)+f[0]-'0';return 40+"ESWNCFP".IndexOf(f);}
  string Wind(string w)=>w=="E"?Lang.WIND_E:w=="S"?Lang.WIND_S:w=="W"?Lang.WIND_W:Lang.WIND_N;
  void RenderTable(){
   try{
   var s=game.State;bool rest=s["preparation"]!=null&&s["preparation"].Type!=JTokenType.Null;var match=s["match"];var r=match!=null&&match.Type!=JTokenType.Null?match["currentRound"]:null;if(!rest&&(r==null||r.Type==JTokenType.Null))return;
   var order=((JArray)(rest?s["preparation"]["order"]:r["playerOrder"])).Select(v=>v.ToString()).ToArray();int me=Array.IndexOf(order,(string)s["you"]);
   var seatProfiles=order.Select(id=>{var seat=((JArray)s["seats"]).FirstOrDefault(v=>(string)v["id"]==id);return new TableScene.SeatInfo{name=seat!=null?(string)seat["name"]:"",bot=seat!=null&&(bool?)seat["bot"]==true,gender=seat!=null?(string)seat["gender"]:null};}).ToArray();
-  string seat2Gender=profile.Gender=="perempuan"?"FEMALE":"MALE";
-  table.UpdateCharacterSeats(seatProfiles,me,seat2Gender);
+  string ownCharacter=profile.Gender=="perempuan"?"FEMALE":"MALE";
+  table.UpdateCharacterSeats(seatProfiles,me,ownCharacter);
   table.MachineState(rest?s["preparation"]:null,me,Array.FindIndex(order,id=>(string)s["seats"].First(seat=>(string)seat["id"]==id)["wind"]=="E"));
   table.BeginLayout();
   var layout=s["wallLayout"] as JObject;int[] wall=!rest?(layout?["remainingSlots"]?.Select(v=>(int)v).ToArray()??new int[0]):Enumerable.Range(0,144).ToArray();table.Wall(wall,me);
@@ -63,7 +63,7 @@ public partial class LorvevanApp:MonoBehaviour{
    }
    var revealedHands=game.State["revealedHands"] as JObject;var revealed=revealedHands?[owner] as JArray;
    bool openHand=revealed!=null&&revealed.Count>0;
-   if(openHand&&rel!=0){var tiles=revealed.OrderBy(t=>Sort((string)t["face"])).ToArray();
+   if(openHand&&rel!=0){var tiles=revealed.OrderBy(t=>SortKey((string)t["face"])).ToArray();
     for(int t=0;t<tiles.Length;t++){float off=(i+t-(total-1)/2f)*.36f;table.Place($"revealed:{owner}:{t}",(string)tiles[t]["face"],table.SeatPosition(rel,off),Quaternion.Euler(90,rel==1||rel==3?90:0,0),false,.82f);}
    }else if(!openHand||rel!=0){
     for(int n=0;n<length;n++){float off=(i+n-(total-1)/2f)*.36f;table.Place($"hidden:{rel}:{n}","E",table.SeatPosition(rel,off),Quaternion.Euler(0,rel==2?180:rel==1?-90:90,0),true,.75f);}
@@ -71,17 +71,17 @@ public partial class LorvevanApp:MonoBehaviour{
   bool chicken=((string)s["ruleMode"])=="chicken"||TutorialActive;
   int newNum=(int)match["handNumber"];if(newNum!=manualHandNum){manualHandOrder.Clear();manualHandNum=newNum;}
   JArray hand;
-  if(chicken){hand=new JArray(r["ownHand"].OrderBy(t=>Sort((string)t["face"])).ThenBy(t=>(string)t["id"]).ToArray());}
+  if(chicken){hand=new JArray(r["ownHand"].OrderBy(t=>SortKey((string)t["face"])).ThenBy(t=>(string)t["id"]).ToArray());}
   else{
    var curIds=new HashSet<string>(r["ownHand"].Select(t=>(string)t["id"]));
    manualHandOrder.RemoveAll(id=>!curIds.Contains(id));
-   if(manualHandOrder.Count==0){foreach(var t in r["ownHand"].OrderBy(t=>Sort((string)t["face"])).ThenBy(t=>(string)t["id"])){manualHandOrder.Add((string)t["id"]);}}
+   if(manualHandOrder.Count==0){foreach(var t in r["ownHand"].OrderBy(t=>SortKey((string)t["face"])).ThenBy(t=>(string)t["id"])){manualHandOrder.Add((string)t["id"]);}}
    else{foreach(var t in r["ownHand"]){var id=(string)t["id"];if(!manualHandOrder.Contains(id))manualHandOrder.Add(id);}}
    var tileMap=r["ownHand"].ToDictionary(t=>(string)t["id"],t=>t);
    hand=new JArray(manualHandOrder.Select(id=>tileMap[id]).ToArray());
   }
-  int leftPts=((JArray)(s["flowersByPlayer"]?[(string)s["you"]] as JArray))?.Count??0;
-  int leftBeam=r["melds"][(string)s["you"]].Sum(v=>(v["tiles"]?.Count()??4)+1)+leftPts+(leftPts>0?1:0);
+  int ownFlowers=(s["flowersByPlayer"]?[(string)s["you"]] as JArray)?.Count??0;
+  int leftBeam=r["melds"][(string)s["you"]].Sum(v=>(v["tiles"]?.Count()??4)+1)+ownFlowers+(ownFlowers>0?1:0);
   for(int i=0;i<hand.Count;i++){float off=(leftBeam+i-(leftBeam+hand.Count-1)/2f)*.36f;table.Place("hand:"+(string)hand[i]["id"],(string)hand[i]["face"],table.SeatPosition(0,off),Quaternion.Euler(25,0,0),false,.82f);}
   table.EndLayout();
   }catch(Exception e){Debug.LogError("RenderTable crash: "+e.Message+"\n"+e.StackTrace);}}
@@ -89,9 +89,9 @@ public partial class LorvevanApp:MonoBehaviour{
   var sh=Box(parent,x+3,y-6,w+3,h,new Color(0,0,0,.26f));sh.raycastTarget=false;sh.pixelsPerUnitMultiplier=2;
   var b=Box(parent,x,y,w,h,new Color(.25f,.10f,.44f));b.pixelsPerUnitMultiplier=2;
   var inner=Box(b.transform,0,5,w,h-7,new Color(.84f,.88f,.83f));inner.raycastTarget=false;inner.pixelsPerUnitMultiplier=2;
-  var good=Box(b.transform,-1,9,w-3,h-13,new Color(1,.99f,.94f));good.raycastTarget=false;good.pixelsPerUnitMultiplier=2;
+  var plate=Box(b.transform,-1,9,w-3,h-13,new Color(1,.99f,.94f));plate.raycastTarget=false;plate.pixelsPerUnitMultiplier=2;
   if(!hidden){var raw=Rect(face,b.transform,-1,10,w-10,h-22).gameObject.AddComponent<RawImage>();raw.texture=Resources.Load<Texture2D>("Faces/"+face);raw.raycastTarget=false;}
-  else good.color=new Color(.25f,.10f,.44f);
+  else plate.color=new Color(.25f,.10f,.44f);
   return b.rectTransform;}
  string FaceName(string f){if(f.Length==2&&char.IsDigit(f[0]))return f[0]+(f[1]=='m'?" Karakter":f[1]=='p'?" Lingkaran":" Bambu");return f=="E"?"Timur":f=="S"?"Selatan":f=="W"?"Barat":f=="N"?"Utara":f=="C"?"Naga merah":f=="F"?"Naga hijau":f=="P"?"Naga putih":f;}
 }}

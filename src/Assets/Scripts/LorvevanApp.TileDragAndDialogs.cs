@@ -112,11 +112,10 @@ namespace SelvoTec
             var viewport = Rect("Viewport",scroll,0,0,880,460);
             viewport.gameObject.AddComponent<RectMask2D>();
             var content = Rect("Content",viewport,0,0,860,Mathf.Max(460,totalH));
-            var cr = content.GetComponent<RectTransform>();
-            cr.anchorMin=new Vector2(.5f,1);cr.anchorMax=new Vector2(.5f,1);cr.pivot=new Vector2(.5f,1);
+            content.anchorMin=new Vector2(.5f,1);content.anchorMax=new Vector2(.5f,1);content.pivot=new Vector2(.5f,1);
             var sr = scroll.gameObject.AddComponent<ScrollRect>();
             sr.viewport=viewport;
-            sr.content=cr;
+            sr.content=content;
             sr.horizontal=false;
             sr.vertical=true;
             sr.movementType=ScrollRect.MovementType.Clamped;
@@ -181,28 +180,28 @@ namespace SelvoTec
             float y=300;
             try{
             var m=game.State["match"];
-            var cr=m["currentRound"]?["winResult"];
-            bool draw=cr==null||cr.Type==JTokenType.Null;
-            string title=draw?Lang.RESULT_DRAW:Name((string)cr?["winnerId"])+" · "+Lang.RESULT_HU;
+            var win=m["currentRound"]?["winResult"];
+            bool draw=win==null||win.Type==JTokenType.Null;
+            string title=draw?Lang.RESULT_DRAW:Name((string)win?["winnerId"])+" · "+Lang.RESULT_HU;
             Label(content,title,0,y,790,60,42,gold,TextAnchor.MiddleCenter,true);
             y-=55;
-            int pts=!draw?(int?)cr["settlement"]?["totalFan"]??0:0;
-            string source=!draw?(string)cr["winMethod"]??"":"";
+            int pts=!draw?(int?)win["settlement"]?["totalFan"]??0:0;
+            string source=!draw?(string)win["winMethod"]??"":"";
             string ps=draw?Lang.RESULT_WALL_EMPTY:$"{pts} "+Lang.Get("POINTS_LABEL")+" · "+(source=="self-draw"?Lang.RESULT_CHEMO:Lang.RESULT_CLAIM);
             Label(content,ps,0,y,790,35,22,white,TextAnchor.MiddleCenter);
             y-=40;
             // Score breakdown
-            var winnerId=!draw?(string)cr["winnerId"]:null;
-            var sortedV=System.Linq.Enumerable.OrderByDescending(game.State["seats"],v=>(int?)m["scores"]?[(string)v["id"]]??0);
-            foreach(var v in sortedV)
+            var winnerId=!draw?(string)win["winnerId"]:null;
+            var ranking=game.State["seats"].OrderByDescending(v=>(int?)m["scores"]?[(string)v["id"]]??0);
+            foreach(var v in ranking)
             {
                 string sid=(string)v["id"];
                 int gain=!draw&&winnerId==sid?pts:0;
                 // 底色条
                 Box(content,0,y,760,32,new Color(.15f,.08f,.28f,.7f));
                 // 玩家名 + 得分
-                bool ists = sid==winnerId;
-                Label(content,$"{v["name"]}  +{gain}  Total {(int?)m["scores"]?[sid]??0}",-20,y,700,30,20,ists?gold:white,TextAnchor.MiddleCenter,ists);
+                bool isWinner = sid==winnerId;
+                Label(content,$"{v["name"]}  +{gain}  Total {(int?)m["scores"]?[sid]??0}",-20,y,700,30,20,isWinner?gold:white,TextAnchor.MiddleCenter,isWinner);
                 y-=36;
             }
             // Scoring breakdown
@@ -210,7 +209,7 @@ namespace SelvoTec
             {
                 y -= 5;
                 // Patterns
-                var occ = cr["analysis"]?["occurrences"] as JArray;
+                var occ = win["analysis"]?["occurrences"] as JArray;
                 if(occ != null)
                 {
                     foreach(var o in occ)
@@ -229,9 +228,9 @@ namespace SelvoTec
             {
                 var sc=m["scores"] as JObject;
                 if(sc!=null){
-                    var mx=System.Linq.Enumerable.Max(game.State["seats"], v => (int?)sc[(string)v["id"]] ?? 0);
-                    var wn=string.Join(", ",game.State["seats"].Where(v=>((int?)sc[(string)v["id"]]??0)==mx).Select(v=>(string)v["name"]));
-                    Label(content,Lang.Get("RESULT_WINNER",wn),0,y,790,30,22,gold,TextAnchor.MiddleCenter);y-=35;
+                    var best=game.State["seats"].Max(v => (int?)sc[(string)v["id"]] ?? 0);
+                    var winners=string.Join(", ",game.State["seats"].Where(v=>((int?)sc[(string)v["id"]]??0)==best).Select(v=>(string)v["name"]));
+                    Label(content,Lang.Get("RESULT_WINNER",winners),0,y,790,30,22,gold,TextAnchor.MiddleCenter);y-=35;
                 }
             }
             if(lastMatch)DrawVenueInvite();

@@ -122,10 +122,10 @@ namespace SelvoTec
             if (opponents.Length == 0) { ShowError("Tidak ada pemain lain untuk dinilai."); return; }
             pendingStars.Clear();
             pendingKudos.Clear();
-            StartCoroutine(FetchAndShowRating(opponents));
+            StartCoroutine(DeferredRatingPanel(opponents));
         }
 
-        IEnumerator FetchAndShowRating(JToken[] opponents)
+        IEnumerator DeferredRatingPanel(JToken[] opponents)
         {
             yield return null;
             DrawRatingPanel(opponents);
@@ -149,13 +149,12 @@ namespace SelvoTec
 
             float totalH = opponents.Length * 195 + 60;
             RectTransform contentRect = Rect("Content", viewport, 0, 0, 860, Mathf.Max(contentH, totalH));
-            RectTransform ctRt = contentRect.GetComponent<RectTransform>();
-            ctRt.anchorMin = new Vector2(0.5f, 1f);
-            ctRt.anchorMax = new Vector2(0.5f, 1f);
-            ctRt.pivot = new Vector2(0.5f, 1f);
+            contentRect.anchorMin = new Vector2(0.5f, 1f);
+            contentRect.anchorMax = new Vector2(0.5f, 1f);
+            contentRect.pivot = new Vector2(0.5f, 1f);
             ScrollRect scroll = scrollBox.gameObject.AddComponent<ScrollRect>();
             scroll.viewport = viewport;
-            scroll.content = ctRt;
+            scroll.content = contentRect;
             scroll.horizontal = false;
             scroll.vertical = true;
             scroll.movementType = ScrollRect.MovementType.Clamped;
@@ -189,12 +188,11 @@ namespace SelvoTec
                 for (int star = 1; star <= 5; star++)
                 {
                     int s = star;
-                    string id = seatId;
                     Button starBtn = Button(row, s <= currentStar ? "★" : "☆", 135 + (s - 1) * 52, 35, 46, 42, () =>
                     {
-                        pendingStars[id] = s;
+                        pendingStars[seatId] = s;
                         DrawRatingPanel(opponents);
-                        SubmitRating(id, s);
+                        SubmitRating(seatId, s);
                     }, s <= currentStar);
                     starBtn.GetComponentInChildren<Text>().fontSize = 28;
                 }
@@ -206,7 +204,6 @@ namespace SelvoTec
                 for (int ki = 0; ki < KudosIds.Length; ki++)
                 {
                     string kid = KudosIds[ki];
-                    string id = seatId;
                     bool picked = myKudos.Contains(kid);
                     float col = ki % 3;
                     float krow = ki / 3;
@@ -215,7 +212,7 @@ namespace SelvoTec
                         if (!myKudos.Contains(kid))
                         {
                             myKudos.Add(kid);
-                            SubmitKudos(id, kid);
+                            SubmitKudos(seatId, kid);
                         }
                         DrawRatingPanel(opponents);
                     }, picked);
@@ -301,7 +298,7 @@ namespace SelvoTec
                 tab.GetComponent<Image>().color = new Color(.25f, .16f, .46f, .75f);
                 Label(tab, mode == "house" ? Lang.Get("POINTS_ROUND") : Lang.Get("FLOWERS"), 0, 28, 210, 24, 16, gold, TextAnchor.MiddleCenter, true);
                 Label(tab, mode == "house" ? CurrentHandPoints() + " / " + minFan : flowers.Length + " TILE", 0, -1, 210, 32, 27, white, TextAnchor.MiddleCenter, true);
-                Label(tab, mode == "house" ? "▼ TAP DETAIL" : "▼ TAP DETAIL", 0, -32, 210, 22, 13, muted, TextAnchor.MiddleCenter);
+                Label(tab, "▼ TAP DETAIL", 0, -32, 210, 22, 13, muted, TextAnchor.MiddleCenter);
                 return;
             }
             DrawPointDetail(s, id, mode, p, minFan, flowers);
