@@ -66,14 +66,14 @@ public class TableScene : MonoBehaviour {
    pips[d]=new List<Transform>();
    for(int y=0;y<3;y++)for(int x=0;x<3;x++)pips[d].Add(Shape("Pip",PrimitiveType.Sphere,dice[d],new Vector3((x-1)*.077f,.292f,(y-1)*.077f),new Vector3(.04f,.013f,.04f),diceInk).transform);
   }
-  var wood=GetComponentsInChildren<Renderer>().FirstOrDefault(r=>r.name.Contains("Felt"))?.sharedMaterial??machineBlack;
-  var ivoryDoor=meshyReady?new Material(Shader.Find("Standard")){color=new Color(0,0,0,0),name="Invisible"}:machineBlack;
+  var felt=GetComponentsInChildren<Renderer>().FirstOrDefault(r=>r.name.Contains("Felt"))?.sharedMaterial??machineBlack;
+  var slotMaterial=meshyReady?new Material(Shader.Find("Standard")){color=new Color(0,0,0,0),name="Invisible"}:machineBlack;
   for(int w=0;w<4;w++){
-   var base_=new GameObject("Wall elevator "+w).transform;base_.SetParent(transform,false);base_.localPosition=w==0?new Vector3(0,SurfaceY,-2.63f):w==1?new Vector3(2.63f,SurfaceY,0):w==2?new Vector3(0,SurfaceY,2.63f):new Vector3(-2.63f,SurfaceY,0);
-   base_.localRotation=Quaternion.Euler(0,w%2==0?0:90,0);
-   var slot=Shape("Elevator slot",PrimitiveType.Cube,base_,new Vector3(0,.001f,0),new Vector3(5.1f,.002f,.54f),ivoryDoor);
+   var elevator=new GameObject("Wall elevator "+w).transform;elevator.SetParent(transform,false);elevator.localPosition=w==0?new Vector3(0,SurfaceY,-2.63f):w==1?new Vector3(2.63f,SurfaceY,0):w==2?new Vector3(0,SurfaceY,2.63f):new Vector3(-2.63f,SurfaceY,0);
+   elevator.localRotation=Quaternion.Euler(0,w%2==0?0:90,0);
+   var slot=Shape("Elevator slot",PrimitiveType.Cube,elevator,new Vector3(0,.001f,0),new Vector3(5.1f,.002f,.54f),slotMaterial);
    if(meshyReady)slot.GetComponent<Renderer>().enabled=false;
-   doors[w]=Shape("Sliding slot cover",PrimitiveType.Cube,base_,new Vector3(0,.004f,0),new Vector3(5.08f,.003f,.52f),meshyReady?machineBlack:wood).transform;
+   doors[w]=Shape("Sliding slot cover",PrimitiveType.Cube,elevator,new Vector3(0,.004f,0),new Vector3(5.08f,.003f,.52f),meshyReady?machineBlack:felt).transform;
    if(meshyReady)doors[w].GetComponent<Renderer>().enabled=false;
   }
   ghostRoot=new GameObject("Machine collection tiles").transform;ghostRoot.SetParent(transform,false);
@@ -244,8 +244,7 @@ public class TableScene : MonoBehaviour {
       float scale = diameter / Mathf.Max(tableBounds.size.x, tableBounds.size.z, .01f);
       table.transform.localScale = Vector3.one * scale;
       tableBounds = new Bounds(); foreach (var renderer in tableRenderers) tableBounds.Encapsulate(renderer.bounds);
-      var meshyBounds = tableBounds;
-      table.transform.position += Vector3.up * (.376f - meshyBounds.max.y);
+      table.transform.position += Vector3.up * (.376f - tableBounds.max.y);
       SurfaceY = .376f;
       // Apply Meshy basecolor texture manually—StandardLit materials don't
       // inherit Unlit/Color from generation; without this the table is invisible.
@@ -298,7 +297,7 @@ public class TableScene : MonoBehaviour {
  }
  // Machine wall: two slots per stack, eighteen stacks per side.
  public Vector3 WallPosition(int slot,int own){
-  int host=slot/2,rel=((4-host/18)%4-own+4)%4;float east=(8.5f-host%18)*.277f;
+  int stack=slot/2,rel=((4-stack/18)%4-own+4)%4;float east=(8.5f-stack%18)*.277f;
   switch(rel){case 2:return new Vector3(-east,SurfaceY,2.63f);case 1:return new Vector3(2.63f,SurfaceY,-east);case 0:return new Vector3(east,SurfaceY,-2.63f);default:return new Vector3(-2.63f,SurfaceY,east);}
  }
  public void Wall(int[] slots,int own){
@@ -476,17 +475,17 @@ public class TableScene : MonoBehaviour {
  // requested position (the floor, for all but the lanterns) using its measured rather than stored bounds.
  Transform PlaceProp(GameObject prefab,Vector3 pos,Quaternion rot,float height,string texName=null)
  {
-  var go=Instantiate(prefab,transform);var finals=go.GetComponentsInChildren<Renderer>();
-  if(finals.Length==0){go.transform.position=pos;go.transform.rotation=rot;return go.transform;}
-  var bounds=finals[0].bounds;foreach(var r in finals)bounds.Encapsulate(r.bounds);
+  var go=Instantiate(prefab,transform);var renderers=go.GetComponentsInChildren<Renderer>();
+  if(renderers.Length==0){go.transform.position=pos;go.transform.rotation=rot;return go.transform;}
+  var bounds=renderers[0].bounds;foreach(var r in renderers)bounds.Encapsulate(r.bounds);
   float s=height/Mathf.Max(bounds.size.y,.01f);
   go.transform.localScale=Vector3.one*s;
   // recompute extents after scaling so ground contact stays flush
-  bounds=finals[0].bounds;foreach(var r in finals)bounds.Encapsulate(r.bounds);
+  bounds=renderers[0].bounds;foreach(var r in renderers)bounds.Encapsulate(r.bounds);
   pos.y-=bounds.min.y;
   if(texName!=null){var mTex=Resources.Load<Texture2D>("Textures/"+texName+"_basecolor");
     if(mTex){var tMat=new Material(Shader.Find("Standard"));tMat.mainTexture=mTex;tMat.SetFloat("_Metallic",0);tMat.SetFloat("_Glossiness",.4f);
-     foreach(var r in finals)r.sharedMaterial=tMat;}}
+     foreach(var r in renderers)r.sharedMaterial=tMat;}}
   go.transform.position=pos;go.transform.rotation=rot;
   return go.transform;
  }
