@@ -191,9 +191,9 @@ namespace SelvoTec
             {
                 if (Playing() && !service.Busy)
                 {
-                    var local = service.State["match"]["currentRound"]["legalActions"];
-                    if (local["discardTileIds"].Any()) break;
-                    if ((bool)local["canPassClaim"]) service.Action(new JObject { ["type"] = "pass-claim" });
+                    var legal = service.State["match"]["currentRound"]["legalActions"];
+                    if (legal["discardTileIds"].Any()) break;
+                    if ((bool)legal["canPassClaim"]) service.Action(new JObject { ["type"] = "pass-claim" });
                 }
                 yield return null;
             }

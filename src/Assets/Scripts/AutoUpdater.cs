@@ -67,8 +67,7 @@ public class AutoUpdater : MonoBehaviour {
         btnGo.GetComponent<Image>().color = new Color(0.94f, 0.56f, 0.18f);
         AddLabel(Lang.Get("BTN_UPDATE"), new Vector2(0, -80), 30, new Color(0.08f, 0.1f, 0.09f));
         var btn = btnGo.AddComponent<Button>();
-        string capturedUrl = url;
-        btn.onClick.AddListener(() => { Application.OpenURL(capturedUrl); Application.Quit(); });
+        btn.onClick.AddListener(() => { Application.OpenURL(url); Application.Quit(); });
         // Skip button
         var skipGo = new GameObject("BtnSkip", typeof(Image));
         skipGo.transform.SetParent(overlay, false);

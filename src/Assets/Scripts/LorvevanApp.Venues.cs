@@ -21,7 +21,7 @@ namespace SelvoTec
             venueBusy = true;
             int request = venueRequest;
             if (venueStatus) venueStatus.text = "Mencari tempat...";
-            using (var r = new UnityWebRequest(game.ServerUrl.TrimEnd('/') + "/api/venues", "POST"))
+            using (var r = new UnityWebRequest(game.BaseUrl + "/api/venues", "POST"))
             {
                 r.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(query.ToString()));
                 r.downloadHandler = new DownloadHandlerBuffer();

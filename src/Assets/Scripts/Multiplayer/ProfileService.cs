@@ -185,7 +185,7 @@ public class ProfileService : MonoBehaviour {
         }
     }
     UnityWebRequest LorvevanRequest(JObject body) {
-        var request = new UnityWebRequest(game.ServerUrl.TrimEnd('/') + "/api/account", "POST") {
+        var request = new UnityWebRequest(game.BaseUrl + "/api/account", "POST") {
             uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(body.ToString())),
             downloadHandler = new DownloadHandlerBuffer() };
         request.SetRequestHeader("Content-Type", "application/json");
@@ -207,7 +207,7 @@ public class ProfileService : MonoBehaviour {
         StartCoroutine(SilentSave(new JObject { ["op"] = "profile", ["customRules"] = string.IsNullOrEmpty(json) ? null : json }));
     }
     IEnumerator SilentSave(JObject q) {
-        using (var r = new UnityWebRequest(game.ServerUrl.TrimEnd('/') + "/api/account", "POST")) {
+        using (var r = new UnityWebRequest(game.BaseUrl + "/api/account", "POST")) {
             r.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(q.ToString()));
             r.downloadHandler = new DownloadHandlerBuffer();
             r.SetRequestHeader("Content-Type", "application/json");
@@ -278,7 +278,7 @@ public class ProfileService : MonoBehaviour {
         yield return null;
         if (game == null || string.IsNullOrEmpty(Token)) yield break;
         game.AccountToken = Token;
-        using (var req = new UnityWebRequest(game.ServerUrl.TrimEnd('/') + "/api/account", "POST")) {
+        using (var req = new UnityWebRequest(game.BaseUrl + "/api/account", "POST")) {
             var q = new JObject { ["op"] = "profile" };
             req.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(q.ToString()));
             req.downloadHandler = new DownloadHandlerBuffer();
@@ -327,7 +327,7 @@ public class ProfileService : MonoBehaviour {
     }
     IEnumerator Request(JObject q) {
         Busy = true;
-        using (var req = new UnityWebRequest(game.ServerUrl.TrimEnd('/') + "/api/account", "POST")) {
+        using (var req = new UnityWebRequest(game.BaseUrl + "/api/account", "POST")) {
             req.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(q.ToString()));
             req.downloadHandler = new DownloadHandlerBuffer();
             req.SetRequestHeader("Content-Type", "application/json");

@@ -145,7 +145,7 @@ namespace SelvoTec
         public void ListRooms(Action callback = null) { StartCoroutine(FetchRooms(callback)); }
         private IEnumerator FetchRooms(Action callback)
         {
-            using var r = new UnityWebRequest(ServerUrl.TrimEnd('/') + "/api/rooms", "GET");
+            using var r = new UnityWebRequest(BaseUrl + "/api/rooms", "GET");
             r.downloadHandler = new DownloadHandlerBuffer(); r.timeout = 8;
             yield return r.SendWebRequest();
             try { PublicRooms = JObject.Parse(r.downloadHandler.text)["rooms"] as JArray ?? new JArray(); }
@@ -164,13 +164,13 @@ namespace SelvoTec
             string claim = State?["match"] is JObject ? (string)(State["match"]["currentRound"]["claimWindow"] as JObject)?["tileId"] : null;
             bool claiming = (string)q["action"]?["type"] == "claim-discard" || (string)q["action"]?["type"] == "pass-claim";
             while (Busy) { yield return null; }
-            bool state = State != null;
+            bool stillValid = State != null;
             if ((string)q["op"] == "action")
             {
-                state = State?["match"] is JObject && (int?)State["match"]["handNumber"] == hand
+                stillValid = State?["match"] is JObject && (int?)State["match"]["handNumber"] == hand
                     && (!claiming || ((string)(State["match"]["currentRound"]["claimWindow"] as JObject)?["tileId"] == claim));
             }
-            if (!state)
+            if (!stillValid)
             {
                 InputPending = false;
                 Failed?.Invoke("Giliran sudah berubah; pilih aksi yang tersedia.");
@@ -233,7 +233,7 @@ namespace SelvoTec
             string body = q.ToString(Formatting.None);
             for (int attempt = 0; attempt < 2; attempt++)
             {
-                using (var request = new UnityWebRequest(ServerUrl.TrimEnd('/') + "/api/game", "POST"))
+                using (var request = new UnityWebRequest(BaseUrl + "/api/game", "POST"))
                 {
                     request.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(body));
                     request.downloadHandler = new DownloadHandlerBuffer();
